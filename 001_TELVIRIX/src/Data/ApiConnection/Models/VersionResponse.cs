@@ -1,0 +1,7 @@
+namespace TELVIRIX.Data.ApiConnection.Models
+{
+    public class VersionResponse
+    {
+        public int Version { get; set; }
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace DSAClientCommon.Models
+{
+    public class DriveDetails
+    {
+        public string? Caption { get; set; }
+
+        public List<Dictionary<string, string>> Properties { get; }
+
+        public DriveDetails()
+        {
+            Properties = new List<Dictionary<string, string>>();
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace DSAClientCommon.Models.Enums
+{
+    public enum InstallMode
+    {
+        Default = 0,
+        Clean,
+        Express,
+        Custom
+    }
+}

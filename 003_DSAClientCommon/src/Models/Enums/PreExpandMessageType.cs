@@ -1,0 +1,9 @@
+namespace DSAClientCommon.Models.Enums
+{
+    public enum PreExpandMessageType
+    {
+        None = 0,
+        WithoutOptIn = 1,
+        WithOptIn = 2,
+    }
+}

@@ -1,0 +1,4 @@
+namespace DSAIntegration.Models.Delegates
+{
+    public delegate void InstallPackageStatusCallback(uint packageId, bool started);
+}

@@ -1,0 +1,70 @@
+using Installer.Core.Models.InfFileApiModels.Directives;
+using System;
+using System.Linq;
+
+namespace Installer.Core.Models.InfFileApiModels.Sections.DirectivesSections.Property.AddProperty
+{
+    public class AddPropertyNameEntry
+    {
+        #region Override constructors.
+
+        private readonly DirectiveBase _directiveBase;
+        public AddPropertyNameEntry(DirectiveBase directiveBase)
+        {
+            _directiveBase = directiveBase;
+        }
+
+        #endregion
+        // Condition to be met to add it to the section list.
+        public static Predicate<DirectiveBase> Condition =>
+              (DirectiveBase dir) =>
+              {
+                  return
+                        string.IsNullOrEmpty(dir.Key)
+                          && !string.IsNullOrEmpty(dir.Values?.ElementAtOrDefault(0) ?? string.Empty)
+                          && string.IsNullOrEmpty(dir.Values?.ElementAtOrDefault(1) ?? string.Empty)
+                          && string.IsNullOrEmpty(dir.Values?.ElementAtOrDefault(2) ?? string.Empty)
+                          && !string.IsNullOrEmpty(dir.Values?.ElementAtOrDefault(4) ?? string.Empty);
+              };
+
+        #region Properties
+
+        private string? _propertyName;
+        public string PropertyName
+        {
+            get
+            {
+                return _propertyName ??= _directiveBase.Values?.ElementAtOrDefault(0) ?? string.Empty;
+            }
+        }
+
+        private int? _flags;
+        public int? Flags
+        {
+            get
+            {
+                if (_flags == null)
+                {
+                    var flagsString = _directiveBase.Values?.ElementAtOrDefault(3);
+                    if (string.IsNullOrEmpty(flagsString))
+                    {
+                        _flags = null;
+                        return _flags;
+                    }
+                    _flags = Convert.ToInt32(flagsString, Store.Constants.PrefixedNumberBase);
+                }
+                return _flags;
+            }
+        }
+        private string? _value;
+        public string Value
+        {
+            get
+            {
+                return _value ??= _directiveBase.Values?.ElementAtOrDefault(4) ?? string.Empty;
+            }
+        }
+
+        #endregion
+    }
+}

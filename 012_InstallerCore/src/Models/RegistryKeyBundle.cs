@@ -1,0 +1,16 @@
+using Installer.Core.Models.Enums;
+using Installer.Core.Models.InfFileApiModels.Sections.DirectivesSections.Registry.AddRegistry;
+
+namespace Installer.Core.Models;
+
+public class RegistryKeyBundle
+{
+    public RegistryKeyBundle(AddRegistryEntry registryEntry, DDInstallSectionType ddInstallSectionType)
+    {
+        RegistryEntry = registryEntry ?? throw new ArgumentNullException(nameof(registryEntry));
+        DdInstallSectionType = ddInstallSectionType;
+    }
+
+    public DDInstallSectionType DdInstallSectionType { get; }
+    public AddRegistryEntry RegistryEntry { get; }
+}

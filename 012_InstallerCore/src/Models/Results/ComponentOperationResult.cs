@@ -1,0 +1,6 @@
+namespace Installer.Core.Models.Results;
+
+public class ComponentOperationResult : GeneralResult
+{
+    public int? InstallationExitCode { get; set; }
+}

@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
+
+namespace Installer.Core.Services.GeneralHelpers.TextHelpers.TextPositionMatcher
+{
+    public class TextPositionMatcher : ITextPositionMatcher
+    {
+        public IList<int> GetTextPositionsAroundMatch(Match match)
+        {
+            if (match == null || !match.Success)
+            {
+                return new List<int>();
+            }
+
+            return new List<int> { match.Index, checked(match.Index + match.Length) };
+        }
+    }
+}

@@ -1,0 +1,89 @@
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Installer.Core.Models.Enums;
+using Installer.Core.Services.Readers.DevicesReader.DeviceHelpers.DeviceManagerApi;
+using Installer.Core.Services.Readers.DevicesReader.DeviceLoader;
+using Installer.Core.Services.Readers.DevicesReader.DeviceModels;
+using Installer.Core.Utilities.Logging;
+
+namespace Installer.Core.Services.Readers.DevicesReader;
+
+public class DeviceFactory : IDeviceFactory
+{
+	private readonly DeviceLoader.IDeviceLoader _deviceLoader;
+
+	public DeviceFactory(DeviceLoader.IDeviceLoader deviceLoader)
+	{
+		_deviceLoader = deviceLoader;
+	}
+
+	public async Task<IDevice?> CreateDeviceAsync(DeviceInfo deviceInfo)
+	{
+		try
+		{
+			var creationFunc = await Task.Run(() => GetDeviceCreationFunc(deviceInfo)).ConfigureAwait(false)
+			                   ?? throw new InvalidOperationException("The creation function is NULL.");
+			var device = creationFunc();
+			device.DeviceInfo = deviceInfo;
+			_deviceLoader.Load(device);
+			return device;
+		}
+		catch (Exception e)
+		{
+			Logger.Exception(e, $"Something went wrong while creating device. Guid = \"{deviceInfo?.ClassGuid.ToString() ?? "NULL"}\".");
+		}
+
+		return null;
+	}
+
+	private static Func<IDevice>? GetDeviceCreationFunc(DeviceInfo? deviceInfo)
+	{
+		try
+		{
+			if (deviceInfo == null) throw new ArgumentNullException(nameof(deviceInfo));
+			var guid = deviceInfo.ClassGuid;
+			if (!DeviceSetupClassesDefinitions.ContainsKey(guid)) return DefaultCreationFunc;
+			var type = DeviceSetupClassesDefinitions[guid];
+
+			if (!DeviceCreationDefinitions.ContainsKey(type))
+			{
+				Logger.Warning(
+					$"The specified device is not supported by the installer. Guid = \"{deviceInfo.ClassGuid.ToString() ?? "NULL"}\".");
+				return DefaultCreationFunc;
+			}
+
+			return DeviceCreationDefinitions[type];
+		}
+		catch (Exception exception)
+		{
+			Logger.Exception(exception);
+		}
+
+		return null;
+	}
+
+	public static readonly IDictionary<Guid, DeviceSetupClassType> DeviceSetupClassesDefinitions =
+		new Dictionary<Guid, DeviceSetupClassType>
+		{
+			[Guid.Empty] = DeviceSetupClassType.Unknown,
+			[new Guid("{4d36e968-e325-11ce-bfc1-08002be10318}")] = DeviceSetupClassType.Display,
+			[new Guid("{e2f84ce7-8efa-411c-aa69-97454ca4cb57}")] = DeviceSetupClassType.Extension,
+			[new Guid("{4d36e96c-e325-11ce-bfc1-08002be10318}")] = DeviceSetupClassType.Media,
+			[new Guid("{5c4c3332-344d-483c-8739-259e934c9cc8}")] = DeviceSetupClassType.SoftwareComponent,
+			[new Guid("{4d36e97d-e325-11ce-bfc1-08002be10318}")] = DeviceSetupClassType.System,
+			[new Guid("{88BAE032-5A81-49f0-BC3D-A4FF138216D6}")] = DeviceSetupClassType.USBDevice
+		};
+
+	private static readonly IDictionary<DeviceSetupClassType, Func<IDevice>> DeviceCreationDefinitions =
+		new Dictionary<DeviceSetupClassType, Func<IDevice>>
+		{
+			[DeviceSetupClassType.Display] = () => new DisplayDevice(),
+			[DeviceSetupClassType.Unknown] = () => new UnknownDevice(),
+			[DeviceSetupClassType.Media] = () => new MediaDevice(),
+			[DeviceSetupClassType.System] = () => new SystemDevice(),
+			[DeviceSetupClassType.SoftwareComponent] = () => new SoftwareComponentDevice()
+		};
+
+	private static readonly Func<IDevice> DefaultCreationFunc = () => new GeneralDevice();
+}

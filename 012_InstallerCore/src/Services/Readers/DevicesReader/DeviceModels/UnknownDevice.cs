@@ -1,0 +1,8 @@
+using Installer.Core.Models.Enums;
+
+namespace Installer.Core.Services.Readers.DevicesReader.DeviceModels;
+
+public class UnknownDevice : BaseDevice, IDevice
+{
+	public DeviceSetupClassType SetupClassType => DeviceSetupClassType.Unknown;
+}

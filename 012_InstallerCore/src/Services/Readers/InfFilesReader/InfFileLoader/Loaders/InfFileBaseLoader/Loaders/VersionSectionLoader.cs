@@ -1,0 +1,24 @@
+using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.VersionSectionReader;
+using Installer.Core.Services.Readers.InfFilesReader.InfFileModels;
+
+namespace Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.InfFileBaseLoader.Loaders;
+
+public class VersionSectionLoader : IBaseLoader
+{
+    private readonly IVersionSectionReader _versionSectionReader;
+
+    public VersionSectionLoader(IVersionSectionReader versionSectionReader)
+    {
+        _versionSectionReader = versionSectionReader;
+    }
+
+    public void LoadProperty(InfFileBase infFile)
+    {
+        if (infFile == null)
+        {
+            throw new ArgumentNullException(nameof(infFile));
+        }
+
+        infFile.VersionSection = _versionSectionReader.Read(infFile.InfFileInfoSet);
+    }
+}

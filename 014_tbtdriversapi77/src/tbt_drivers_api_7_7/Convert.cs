@@ -1,0 +1,39 @@
+namespace tbt_drivers_api_7_7
+{
+    using System;
+    using System.Runtime.InteropServices;
+
+    public static class Convert
+    {
+        public static T ByteArrayToStructure<T>(byte[] arr)
+        {
+            int size = Marshal.SizeOf(typeof(T));
+            IntPtr ptr = Marshal.AllocHGlobal(size);
+
+            Marshal.Copy(arr, 0, ptr, size);
+
+            T obj = (T)Marshal.PtrToStructure(ptr, typeof(T));
+
+            Marshal.FreeHGlobal(ptr);
+
+            return obj;
+        }
+
+        public static byte[] StructureToByteArray<T>(T obj)
+        {
+            int size = Marshal.SizeOf(typeof(T));
+
+            byte[] arr = new byte[size];
+
+            IntPtr ptr = Marshal.AllocHGlobal(size);
+
+            Marshal.StructureToPtr(obj, ptr, false);
+
+            Marshal.Copy(ptr, arr, 0, size);
+
+            Marshal.FreeHGlobal(ptr);
+
+            return arr;
+        }
+    }
+}
