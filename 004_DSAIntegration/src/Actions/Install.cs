@@ -70,30 +70,29 @@ namespace DSAIntegration.Actions
                 // An absent or unmatched entry leaves installStatus null, so the switch falls to
                 // the default case.
                 var installStatus = allInstallsStatus?.Installs?.FirstOrDefault(o => o.Id == updateId);
-                // For example, InstallationRequiresReboot returns true with RebootRequired, while
+                // For example, AwaitingReboot returns true with RebootRequired, while
                 // a null status returns true with Error.
                 switch (installStatus?.Status)
                 {
-                    case InstallationStatus.InstallationComplete:
-                    case InstallationStatus.NoUpdatesAvailable:
+                    case InstallationStatus.Success:
                         isFinished = true;
                         resultCode = IdsaResultCode.Success;
                         break;
 
-                    case InstallationStatus.InstallationRequiresReboot:
-                    case InstallationStatus.UpdateApplyRequiresReboot:
-                    case InstallationStatus.InstallationCompletedWithDelayedReboot:
+                    case InstallationStatus.AwaitingReboot:
+                    case InstallationStatus.ImmediateReboot:
                         isFinished = true;
                         resultCode = IdsaResultCode.RebootRequired;
                         break;
 
-                    // These two statuses report Success but leave isFinished false.
-                    case InstallationStatus.Unsupported:
-                    case InstallationStatus.InstallationCancelled:
+                    // The statuses of an install still under way report Success but leave isFinished false.
+                    case InstallationStatus.Unstarted:
+                    case InstallationStatus.Installing:
+                    case InstallationStatus.PendingResult:
                         resultCode = IdsaResultCode.Success;
                         break;
 
-                    // Every other status, including null, stops polling with Error.
+                    // Every other status (failed, cancelled, unknown), including null, stops polling with Error.
                     default:
                         isFinished = true;
                         resultCode = IdsaResultCode.Error;

@@ -157,7 +157,7 @@ namespace DSAIntegration.Controllers
 
                 // Get settings
                 IdsaResult<ClientSettings> getSettingsResult = await Settings.GetSettingsAsync(
-                    _restClient, UserLanguage.en, cancelToken);
+                    _restClient, UserLanguage.En, cancelToken);
                 resultCode = getSettingsResult.ResultCode;
                 exceptions.AddRange(getSettingsResult.Exceptions);
 
@@ -280,7 +280,6 @@ namespace DSAIntegration.Controllers
                 {
                     packageData.Packages.Add(IdsaPackage.FromAvailableUpdate(availableUpdate));
                 }
-                resultCode = IdsaResultCode.Success;
             }
             catch (OperationCanceledException ex)
             {
@@ -341,11 +340,11 @@ namespace DSAIntegration.Controllers
                             callback.Invoke(packageId, percentComplete);
                             switch (downloadStatus.Status)
                             {
-                                case DownloadState.None:
+                                case DownloadState.Unstarted:
                                 case DownloadState.Downloading:
                                     // These are considered to be non-terminal states, so we shouldn't exit the progress loop
                                     break;
-                                case DownloadState.Success:
+                                case DownloadState.Downloaded:
                                     // Transferring data is considered a successful, terminal state, so we should exit the progress loop
                                     isComplete = true;
                                     resultCode = IdsaResultCode.Success;
@@ -431,9 +430,10 @@ namespace DSAIntegration.Controllers
 
                         // Get install progress
                         IdsaResult<bool> progress = await Install.CheckInstallProgressAsync(_restClient, packageId);
-                        if (progress.ResultCode == IdsaResultCode.Success)
+                        if (progress.ResultCode == IdsaResultCode.Success || progress.ResultCode == IdsaResultCode.RebootRequired)
                         {
                             isComplete = progress.Data;
+                            resultCode = progress.ResultCode;
                             callback.Invoke(packageId, true);
                         }
                         else
@@ -441,7 +441,6 @@ namespace DSAIntegration.Controllers
                             throw new Exception($"Failed to get install progress for update '{packageId}'.");
                         }
                     }
-                    resultCode = IdsaResultCode.Success;
                     return new(resultCode, exceptions);
                 }
                 else

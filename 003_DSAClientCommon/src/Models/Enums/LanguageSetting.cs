@@ -15,5 +15,6 @@ namespace DSAClientCommon.Models.Enums
         Id = 11,
         Th = 13,
         Vi = 15,
+        Arabic = 16,
     }
 }

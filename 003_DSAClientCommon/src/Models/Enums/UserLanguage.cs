@@ -16,5 +16,6 @@ namespace DSAClientCommon.Models.Enums
         [Description("Bahasa Indonesia")] Id = 11,
         [Description("ภาษาไทย")] Th = 13,
         [Description("Tiếng Việt")] Vi = 15,
+        [Description("العربية")] Arabic = 16,
     }
 }
