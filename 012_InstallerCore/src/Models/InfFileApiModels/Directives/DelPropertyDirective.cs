@@ -41,7 +41,7 @@ namespace Installer.Core.Models.InfFileApiModels.Directives
             try
             {
                 var result = _directiveBase.Values?
-                    .Select(name => InfFileSectionReader.GetInfSectionData(_infFileInfo, name, useDirectiveData: true))
+                    .Select(name => InfFileSectionReader.GetInfSectionData(_infFileInfo, name, isKeyField: true))
                     .ToList()
                     .Select(sec => new DelPropertySection(sec))
                     .Where(file => file != null)

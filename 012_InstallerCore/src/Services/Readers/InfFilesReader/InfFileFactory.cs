@@ -124,8 +124,8 @@ public class InfFileFactory : IInfFileFactory
     private static async Task<Func<IInfFile>> GetInfFileCreationFuncAsync(
         InfFileInfoSet infInfoSet)
     {
-        var versionSection = new VersionSection(await Task.Run(() => infInfoSet
-                .GetInfSectionData(Models.InfFileApiModels.Sections.Constants.VersionSectionName, true))
+        var versionSection = new VersionSection(await Task.Run(() => InfFileSectionReader
+                .GetInfSectionData(infInfoSet, Models.InfFileApiModels.Sections.Constants.VersionSectionName, true))
             .ConfigureAwait(false));
 
         var classGuid = string.IsNullOrEmpty(versionSection.ClassGuid) ? Guid.Empty : new Guid(versionSection.ClassGuid);

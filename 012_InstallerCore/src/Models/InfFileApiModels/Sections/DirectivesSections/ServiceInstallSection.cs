@@ -5,6 +5,8 @@ using Installer.Core.Utilities.Logging;
 
 namespace Installer.Core.Models.InfFileApiModels.Sections.DirectivesSections;
 
+using Constants = Installer.Core.Models.InfFileApiModels.Directives.Constants;
+
 /// <summary>
 ///    Install-Section associated directives can be found at :
 /// <link>

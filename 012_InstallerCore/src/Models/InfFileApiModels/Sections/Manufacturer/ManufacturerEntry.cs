@@ -1,6 +1,6 @@
 using Installer.Core.Models.InfFileApiModels.Directives;
 using Installer.Core.Models.InfFileApiModels.Sections.Models;
-using Installer.Core.Services.GeneralHelpers.TextHelpers;
+using TextRemover = Installer.Core.Services.GeneralHelpers.TextHelpers.TextRemover;
 using Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers;
 using Installer.Core.Utilities.Logging;
 using File = System.IO.File;

@@ -1,4 +1,4 @@
-using Installer.Core.Services.GeneralHelpers.TextHelpers;
+using TextRemover = Installer.Core.Services.GeneralHelpers.TextHelpers.TextRemover;
 using Installer.Core.Utilities.Logging;
 
 namespace Installer.Core.Models.InfFileApiModels.Sections.Manufacturer
@@ -26,10 +26,10 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.Manufacturer
             var targetOSStr = new string(TargetOSIdentifier);
             try
             {
-                var splitted = targetOSStr.Split(Constants.TargetOsVersionSeparator).ToArray();
+                var splitted = targetOSStr.Split(Installer.Core.Constants.TargetOsVersionSeparator).ToArray();
                 if (splitted != null)
                 {
-                    CpuArchitecture = new TextRemover.TextRemover().RemoveStringFromString(splitted.ElementAtOrDefault(0), Constants.NTBasedSystem);
+                    CpuArchitecture = new TextRemover.TextRemover().RemoveStringFromString(splitted.ElementAtOrDefault(0), Installer.Core.Constants.NTBasedSystem);
                     OSMajorVersion = splitted.ElementAtOrDefault(1);
                     OSMinorVersion = splitted.ElementAtOrDefault(2);
                     ProductType = splitted.ElementAtOrDefault(3);

@@ -26,10 +26,10 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers.GfxPurpo
                     throw new ArgumentException("The provided INF file is invalid. The \"InfFileInfoSet\" is NULL.");
                 }
 
-                if (InfFileSectionReader.IsSectionExist(infFile.InfFileInfoSet.InfHandle, Constants.PackageInfoSectionName).GetValueOrDefault())
+                if (InfFileSectionReader.IsSectionExist(infFile.InfFileInfoSet.InfHandle, Models.InfFileApiModels.Sections.Constants.PackageInfoSectionName).GetValueOrDefault())
                 {
                     var typeDirective = InfFileSectionReader
-                        .GetInfSectionData(infFile.InfFileInfoSet, Constants.PackageInfoSectionName)
+                        .GetInfSectionData(infFile.InfFileInfoSet, Models.InfFileApiModels.Sections.Constants.PackageInfoSectionName)
                         .Directives
                         .SingleOrDefault(k => k.Key.Equals(InfTypeDirectiveName, StringComparison.OrdinalIgnoreCase));
 

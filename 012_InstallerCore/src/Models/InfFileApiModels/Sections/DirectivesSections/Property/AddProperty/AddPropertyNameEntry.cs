@@ -51,7 +51,7 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DirectivesSections.Pro
                         _flags = null;
                         return _flags;
                     }
-                    _flags = Convert.ToInt32(flagsString, Store.Constants.PrefixedNumberBase);
+                    _flags = Convert.ToInt32(flagsString, Sections.Constants.PrefixedNumberBase);
                 }
                 return _flags;
             }

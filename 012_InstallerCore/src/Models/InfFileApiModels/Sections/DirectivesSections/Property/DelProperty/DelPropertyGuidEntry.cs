@@ -76,7 +76,7 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DirectivesSections.Pro
             try
             {
                 return !string.IsNullOrEmpty(_directiveBase.Values?.ElementAtOrDefault(3))
-                    ? Convert.ToInt32(_directiveBase.Values?.ElementAtOrDefault(3), Store.Constants.PrefixedNumberBase)
+                    ? Convert.ToInt32(_directiveBase.Values?.ElementAtOrDefault(3), Sections.Constants.PrefixedNumberBase)
                     : null;
             }
             catch (Exception ex)

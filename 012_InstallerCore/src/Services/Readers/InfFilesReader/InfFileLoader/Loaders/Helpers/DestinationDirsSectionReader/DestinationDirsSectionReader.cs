@@ -18,7 +18,7 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.H
                 }
 
                 return new DestinationDirsSection(
-                    InfFileSectionReader.GetInfSectionData(infFileInfoSet, Constants.DestinationDirsSectionName),
+                    InfFileSectionReader.GetInfSectionData(infFileInfoSet, Models.InfFileApiModels.Sections.Constants.DestinationDirsSectionName),
                     infFileInfoSet);
             }
             catch (Exception e)

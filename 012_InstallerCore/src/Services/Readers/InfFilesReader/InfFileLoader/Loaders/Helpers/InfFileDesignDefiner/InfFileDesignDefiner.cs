@@ -19,7 +19,7 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.H
                     throw new ArgumentNullException(nameof(infFileInfoSet));
                 }
 
-                if (InfFileSectionReader.IsSectionExist(infFileInfoSet.InfHandle, Constants.PackageInfoSectionName).GetValueOrDefault())
+                if (InfFileSectionReader.IsSectionExist(infFileInfoSet.InfHandle, Models.InfFileApiModels.Sections.Constants.PackageInfoSectionName).GetValueOrDefault())
                 {
                     var packageInfoDirectivesKeys = GetPackageInfoDirectiveKeys(infFileInfoSet);
 
@@ -54,7 +54,7 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.H
         private static ICollection<string> GetPackageInfoDirectiveKeys(InfFileInfoSet infFileInfoSet)
         {
             return InfFileSectionReader
-                .GetInfSectionData(infFileInfoSet, Constants.PackageInfoSectionName)
+                .GetInfSectionData(infFileInfoSet, Models.InfFileApiModels.Sections.Constants.PackageInfoSectionName)
                 .Directives
                 .Select(dir => dir.Key)
                 .ToList();

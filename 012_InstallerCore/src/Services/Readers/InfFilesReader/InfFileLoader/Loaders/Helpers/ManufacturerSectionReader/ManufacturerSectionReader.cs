@@ -16,7 +16,7 @@ public class ManufacturerSectionReader : IManufacturerSectionReader
             }
 
             return new ManufacturerSection(
-                infFileInfoSet.GetInfSectionData(Models.InfFileApiModels.Sections.Constants.ManufacturerSectionName,
+                InfFileSectionReader.GetInfSectionData(infFileInfoSet, Models.InfFileApiModels.Sections.Constants.ManufacturerSectionName,
                     true), infFileInfoSet);
         }
         catch (Exception ex)

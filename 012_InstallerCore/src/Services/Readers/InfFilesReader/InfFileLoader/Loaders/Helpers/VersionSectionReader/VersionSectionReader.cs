@@ -15,7 +15,7 @@ public class VersionSectionReader : IVersionSectionReader
                 throw new ArgumentNullException(nameof(infFileInfoSet));
             }
             
-            return new VersionSection(infFileInfoSet.GetInfSectionData(Models.InfFileApiModels.Sections.Constants.VersionSectionName, true));
+            return new VersionSection(InfFileSectionReader.GetInfSectionData(infFileInfoSet, Models.InfFileApiModels.Sections.Constants.VersionSectionName, true));
         }
         catch (Exception ex)
         {

@@ -1,0 +1,11 @@
+namespace Installer.Core.Models.Enums;
+
+/// <summary>
+/// Outcome of an installer operation.
+/// </summary>
+public enum OperationResult
+{
+    Success,
+    FailureButContinue,
+    FatalFailure
+}

@@ -1,0 +1,7 @@
+namespace Installer.Core.Models.InfFileApiModels.Sections.DDInstall.Factory;
+
+public interface IDdInstallFactory
+{
+    IDdInstallSection CreateDDInstallSection(string sectionName);
+    ICollection<IDdInstallSection> CreateAllDDInstallSections(string mainSectionName);
+}

@@ -1,0 +1,6 @@
+namespace Installer.Core.Services.AppRunner;
+
+public interface IAppRunner
+{
+    bool Run(string path);
+}

@@ -1,0 +1,6 @@
+namespace Installer.Core.Services.Collectors.CommandLineArgsCollector;
+
+public interface ICommandLineArgsCollector
+{
+    ICollection<string> GetCommandLineArgs();
+}

@@ -1,0 +1,8 @@
+namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
+
+/// <summary>
+/// The view of <see cref="Switches"/> that the VersionOnly mode reads.
+/// </summary>
+public interface IVersionOnlyModeSwitches
+{
+}

@@ -1,0 +1,10 @@
+using Installer.Core.Services.Readers.DevicesReader.DeviceModels;
+using Installer.Core.Services.Readers.InfFilesReader.InfFileModels;
+
+namespace Installer.Core.Services.DeviceInfFileMatcher.InstallerInfSelector.Selectors;
+
+public interface IClassSelector
+{
+    Type TargetInfFileType { get; }
+    ICollection<IInfFile> GetMatchingInfFilesForDevice(IDevice device, IEnumerable<IInfFile> availableInfFiles);
+}

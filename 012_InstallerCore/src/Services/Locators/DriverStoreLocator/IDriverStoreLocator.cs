@@ -1,0 +1,6 @@
+namespace Installer.Core.Services.Locators.DriverStoreLocator;
+
+public interface IDriverStoreLocator
+{
+    DirectoryInfo LocateDriverStoreDirectory();
+}

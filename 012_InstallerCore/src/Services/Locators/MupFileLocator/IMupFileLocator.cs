@@ -1,0 +1,6 @@
+namespace Installer.Core.Services.Locators.MupFileLocator;
+
+public interface IMupFileLocator
+{
+    string Locate();
+}

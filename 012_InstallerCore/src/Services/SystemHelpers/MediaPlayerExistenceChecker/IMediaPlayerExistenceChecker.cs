@@ -1,0 +1,6 @@
+namespace Installer.Core.Services.SystemHelpers.MediaPlayerExistenceChecker;
+
+public interface IMediaPlayerExistenceChecker
+{
+    bool MediaPlayerExists();
+}
