@@ -99,7 +99,7 @@ public class TELVIRIXManager
         try
         {
             ApiDataProvider dataProvider = new ApiDataProvider(TELVIRIXConfiguration);
-            IntPtr result = dataProvider.GetAllGames(out List<Data.Database.Models.Game>? list);
+            IntPtr result = (nint)dataProvider.GetAllGames(out List<Data.Database.Models.Game>? list);
 
             // A non-error result with a null list is passed back as is, with supportedGames left
             // empty.
@@ -374,7 +374,7 @@ public class TELVIRIXManager
         try
         {
             ApiDataProvider dataProvider = new ApiDataProvider(TELVIRIXConfiguration);
-            IntPtr result = dataProvider.GetAllGames(out List<Data.Database.Models.Game>? list);
+            IntPtr result = (nint)dataProvider.GetAllGames(out List<Data.Database.Models.Game>? list);
             
             if (result.IsError() || list == null)
             {
@@ -421,7 +421,7 @@ public class TELVIRIXManager
         // There is no try/catch here, so exceptions from the provider or detector end the
         // enumeration and reach the caller.
         ApiDataProvider dataProvider = new ApiDataProvider(TELVIRIXConfiguration);
-        IntPtr result = dataProvider.GetAllGames(out List<Data.Database.Models.Game>? list);
+        IntPtr result = (nint)dataProvider.GetAllGames(out List<Data.Database.Models.Game>? list);
         
         if (result.IsError() || list == null)
         {
@@ -524,7 +524,7 @@ public class TELVIRIXManager
         detectedGames = [];
         
         ApiDataProvider dataProvider = new ApiDataProvider(TELVIRIXConfiguration);
-        IntPtr result = dataProvider.GetAllDetectedGames(out List<Data.Database.Models.Game>? detectedCli);
+        IntPtr result = (nint)dataProvider.GetAllDetectedGames(out List<Data.Database.Models.Game>? detectedCli);
 
         // On an error code, detectedGames stays the empty list assigned above.
         if (result.IsError())
@@ -577,7 +577,7 @@ public class TELVIRIXManager
         
         // The returned code may be USING_OFFLINE_DATA, which CheckOrUpdateGame turns into the
         // offline flag.
-        return dataProvider.GetGame(out game, id);
+        return (nint)dataProvider.GetGame(out game, id);
     }
     
     /// <summary>

@@ -13,6 +13,9 @@ namespace TELVIRIX.Common
             return GenericRetry(function, NotContain, "Function has returned an expected value, retrying", retryCount, delayInSeconds, expectedValue);
         }
         
+        public static ReturnCode OnExpectedValue(Func<nint> function, ReturnCode expectedValue, int retryCount = DefaultRetryCount, int delayInSeconds = DefaultDelayInSeconds) =>
+            (ReturnCode)OnExpectedValue(function, (nint)expectedValue, retryCount, delayInSeconds);
+
         public static nint UntilExpectedValue(Func<nint> function, nint expectedValue, int retryCount = DefaultRetryCount, int delayInSeconds = DefaultDelayInSeconds)
         {
             return GenericRetry(function, Contains, "Function has returned an unexpected value, retrying", retryCount, delayInSeconds, expectedValue);

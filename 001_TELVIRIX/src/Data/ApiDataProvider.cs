@@ -61,7 +61,7 @@ internal class ApiDataProvider : DataProvider
         ReturnCode rc;
         using (var db = new TELVIRIXDatabase(TelvirixConfiguration.CredentialManager))
         {
-            rc = db.JsonStorages.Get(out masterJsonStorage, "MasterJson");
+            rc = (ReturnCode)db.JsonStorages.Get(out masterJsonStorage, "MasterJson");
         }
 
         if (!rc.IsError()) return ReturnCode.USING_OFFLINE_DATA;
@@ -136,7 +136,7 @@ internal class ApiDataProvider : DataProvider
     {
         using var db = new TELVIRIXDatabase(TelvirixConfiguration.CredentialManager);
         var rc = db.JsonStorages.AddOrUpdate(masterJsonStorage);
-        if (rc.IsError()) return rc;
+        if (rc.IsError()) return (ReturnCode)rc;
         return ReturnCode.Ok;
     }
 
@@ -318,7 +318,7 @@ internal class ApiDataProvider : DataProvider
         ReturnCode rc;
         using (var db = new TELVIRIXDatabase(TelvirixConfiguration.CredentialManager))
         {
-            rc = db.Games.Get(out game, titleId);
+            rc = (ReturnCode)db.Games.Get(out game, titleId);
         }
 
         if (!rc.IsError()) return ReturnCode.USING_OFFLINE_DATA;
@@ -371,7 +371,7 @@ internal class ApiDataProvider : DataProvider
     private ReturnCode AddOrUpdateGame(Game? game)
     {
         using var db = new TELVIRIXDatabase(TelvirixConfiguration.CredentialManager);
-        return db.Games.AddOrUpdate(game);
+        return (ReturnCode)db.Games.AddOrUpdate(game);
     }
 
     #endregion
@@ -414,7 +414,9 @@ internal class ApiDataProvider : DataProvider
             case TelvirixConfiguration.DownloadOption.Normal:
                 var normalRc = getFromBoth(out returnValue, param);
                 if (normalRc.IsError() || returnValue == null) return normalRc;
-                return updateDb(returnValue);
+                // Saving a game read from offline data keeps the USING_OFFLINE_DATA code the manager looks for
+                var updateRc = updateDb(returnValue);
+                return updateRc.IsError() ? updateRc : normalRc;
             case TelvirixConfiguration.DownloadOption.ForceDownload:
                 var forceDownloadRc = getFromApi(out returnValue, param);
                 if (forceDownloadRc.IsError() || returnValue == null) return forceDownloadRc;

@@ -5,7 +5,7 @@ using TELVIRIX.Common;
 
 namespace TELVIRIX.Detection;
 
-internal static class Common
+internal static partial class Common
 {
     /// <summary>
     ///     Determines whether the specified path contains invalid characters for a file system path.

@@ -38,7 +38,7 @@ internal class DefaultInstallPathDetector : BaseDetector
 	{
 		Logger.Verbose("Parsing arguments");
 		DefaultInstallPathDetectorArgs result = default(DefaultInstallPathDetectorArgs);
-		if (!string.IsNullOrWhiteSpace(args) && !Common.Common.HasInvalidPathCharacters(args))
+		if (!string.IsNullOrWhiteSpace(args) && !Common.HasInvalidPathCharacters(args))
 		{
 			result.ExePath = Environment.ExpandEnvironmentVariables(args);
 		}

@@ -113,7 +113,7 @@ internal class EAAppDetector : BaseDetector
 		if (!string.IsNullOrWhiteSpace(args) && args.Contains(';'))
 		{
 			result.AppName = args.Split(';')[0];
-			if (!Common.Common.HasInvalidPathCharacters(args.Split(';')[1]))
+			if (!Common.HasInvalidPathCharacters(args.Split(';')[1]))
 			{
 				result.ExePath = args.Split(';')[1];
 			}
