@@ -68,7 +68,7 @@ namespace ThunderboltUwdProxy
 
             if (ioctl.Read(ref output) == 0)
             {
-                return Encoding.Unicode.GetString(output.name, 0, output.name.Length);
+                return Encoding.Unicode.GetString(output.name, 0, output.name.Length).TrimEnd('\0');
             }
 
             return null;

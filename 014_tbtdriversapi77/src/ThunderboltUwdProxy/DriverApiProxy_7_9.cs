@@ -38,13 +38,13 @@ namespace ThunderboltUwdProxy
                 case DriverMultiApplicationEventId.DeviceSL2ChallengeFailed:
                     driverEventData.endPointInfo = new DriverMultiApplicationEndPointEventData();
                     driverEventData.endPointInfo.uniqueId.Value = new byte[output.dataLength];
-                    Array.Copy(output.data, driverEventData.endPointInfo.uniqueId.Value, output.dataLength);
+                    Array.Copy(output.data, driverEventData.endPointInfo.uniqueId.Value, (long)output.dataLength);
                     break;
                 case DriverMultiApplicationEventId.InterDomainConnected:
                 case DriverMultiApplicationEventId.InterDomainDisconnected:
                     driverEventData.interDomainInfo = new DriverMultiApplicationInterDomainEventData();
                     driverEventData.interDomainInfo.localUniqueId.Value = new byte[output.dataLength];
-                    Array.Copy(output.data, driverEventData.interDomainInfo.localUniqueId.Value, output.dataLength);
+                    Array.Copy(output.data, driverEventData.interDomainInfo.localUniqueId.Value, (long)output.dataLength);
                     break;
                 case DriverMultiApplicationEventId.InvalidEvent:
                     break;
