@@ -29,6 +29,10 @@ namespace Installer.Core.Managers.RegistryEditorOperation
         public object? ReadRegistryKey(AddRegistryEntry registryEntry, DDInstallSectionType sectionType)
         {
             ArgumentNullException.ThrowIfNull(registryEntry);
+            if (!OperatingSystem.IsWindows())
+            {
+                throw new PlatformNotSupportedException("The registry is Windows-only.");
+            }
 
             var (root, keyPath) = ResolveKey(registryEntry, sectionType);
             using var key = root.OpenSubKey(keyPath, writable: false);

@@ -37,7 +37,7 @@ public class AddServiceDirective
         {
             if (_flags.HasValue) return _flags;
 
-            var stringFlags = _directiveBase.Values?.ElementAtOrDefault(3);
+            var stringFlags = _directiveBase.Values?.ElementAtOrDefault(1);
 
             if (string.IsNullOrEmpty(stringFlags)) return _flags = null;
 

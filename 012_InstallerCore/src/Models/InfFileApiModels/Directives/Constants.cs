@@ -78,7 +78,7 @@ public static class Constants
 
     public static string StartNameKey => "StartName";
 
-    public static string LoadOrderGroupKey => "LoadOrderGroupKey";
+    public static string LoadOrderGroupKey => "LoadOrderGroup";
 
     public static string DependenciesKey => "Dependencies";
 

@@ -26,6 +26,7 @@ public class DeviceFactory : IDeviceFactory
 			                   ?? throw new InvalidOperationException("The creation function is NULL.");
 			var device = creationFunc();
 			device.DeviceInfo = deviceInfo;
+			device.ClassGuid = deviceInfo.ClassGuid;
 			_deviceLoader.Load(device);
 			return device;
 		}

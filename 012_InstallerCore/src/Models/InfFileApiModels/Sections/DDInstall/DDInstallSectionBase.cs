@@ -67,7 +67,7 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DDInstall
 
         private bool IsMainDdInstallSection(string sectionName)
         {
-            return IsSectionExist(sectionName) && !sectionName.Contains('.', StringComparison.OrdinalIgnoreCase);
+            return IsSectionExist(sectionName) && !System.Text.RegularExpressions.Regex.Replace(sectionName, @"\.NT(x86|ia64|amd64|arm|arm64)?$", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Contains('.', StringComparison.OrdinalIgnoreCase);
         }
 
         private bool IsSectionExist(string sectionName)

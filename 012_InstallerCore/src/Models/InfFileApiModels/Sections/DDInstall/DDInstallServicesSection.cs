@@ -34,7 +34,7 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DDInstall
             }
         }
 
-        public ICollection<AddServiceDirective> DelServices
+        public ICollection<DelServiceDirective> DelServices
         {
             get
             {
@@ -47,7 +47,7 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DDInstall
                         ?? new List<DelServiceDirective>();
                 }
 
-                return _addServiceDirectives;
+                return _delServiceDirectives;
             }
         }
 

@@ -72,7 +72,7 @@ public class VersionSection
     }
 
     public string ExtensionId => _extensionId ??= _sectionBase.Directives
-        .FirstOrDefault(k => k.Key.Equals(Directives.Constants.ProviderDirectiveKey, StringComparison.OrdinalIgnoreCase))
+        .FirstOrDefault(k => k.Key.Equals(Directives.Constants.ExtensionIdDirectiveKey, StringComparison.OrdinalIgnoreCase))
         ?.ValuesInString;
 
     public string LayoutFile => _layoutFile ??= _sectionBase.Directives

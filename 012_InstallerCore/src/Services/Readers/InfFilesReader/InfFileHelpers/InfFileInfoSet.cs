@@ -6,7 +6,6 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers
     public class InfFileInfoSet : IDisposable
     {
         private IntPtr _infHandle;
-        private bool _disposedValue;
 
         public InfFileInfoSet(string infFilePath)
         {
@@ -21,11 +20,11 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers
         {
             get
             {
-                if (_disposedValue || _infHandle == IntPtr.Zero)
+                if (Disposed || _infHandle == IntPtr.Zero)
                 {
                     _infHandle = SetupApi.OpenInfFile(InfFilePath);
 
-                    _disposedValue = false;
+                    Disposed = false;
                 }
 
                 return _infHandle;
@@ -57,9 +56,9 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers
         }
         private void Release()
         {
-            if (InfHandle != IntPtr.Zero)
+            if (_infHandle != IntPtr.Zero)
             {
-                SetupApi.CloseInfFile(InfHandle);
+                SetupApi.CloseInfFile(_infHandle);
             }
         }
 

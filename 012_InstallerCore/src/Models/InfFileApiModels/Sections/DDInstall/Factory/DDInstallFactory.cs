@@ -43,6 +43,8 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DDInstall.Factory
 
         public ICollection<IDdInstallSection> CreateAllDDInstallSections(string mainSectionName)
         {
+            // As Windows on x64 does: the section with the platform decoration first ([Install.NTamd64], [Install.NT]).
+            mainSectionName = new[] { mainSectionName + ".NTamd64", mainSectionName + ".NT" }.FirstOrDefault(IsSectionExist) ?? mainSectionName;
             VerifyPossibilityOfSectionCreation(mainSectionName);
 
             List<IDdInstallSection> sections = new();
@@ -139,7 +141,7 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DDInstall.Factory
 
         private bool IsMainDdInstallSection(string sectionName)
         {
-            return IsSectionExist(sectionName) && !sectionName.Contains('.', StringComparison.OrdinalIgnoreCase);
+            return IsSectionExist(sectionName) && !System.Text.RegularExpressions.Regex.Replace(sectionName, @"\.NT(x86|ia64|amd64|arm|arm64)?$", "", System.Text.RegularExpressions.RegexOptions.IgnoreCase).Contains('.', StringComparison.OrdinalIgnoreCase);
         }
 
         private bool IsSectionExist(string sectionName)

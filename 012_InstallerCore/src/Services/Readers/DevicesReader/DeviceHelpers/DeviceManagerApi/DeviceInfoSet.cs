@@ -19,8 +19,8 @@ namespace Installer.Core.Services.Readers.DevicesReader.DeviceHelpers.DeviceMana
 
         /// <param name="onlyPresentDevices">Only the devices that are connected now (DIGCF_PRESENT).</param>
         /// <param name="includeDriverStoreDrivers">
-        /// The set serves the driver store's class-driver list (DriverInfoSet); how that list is
-        /// opened is left to the device layer's work.
+        /// The set serves the driver store's class-driver list: DriverInfoSet builds that list on this
+        /// set's handle (SetupDiBuildDriverInfoList without a device), so the set opens as any other.
         /// </param>
         public DeviceInfoSet(bool onlyPresentDevices = true, bool includeDriverStoreDrivers = false)
         {

@@ -40,9 +40,10 @@ namespace Installer.Core.Services.Readers.DevicesReader.DeviceHelpers.DeviceMana
         /// <returns></returns>
         public static string ParseString(IntPtr pBuffer, uint bufferLength)
         {
-            // Reads characters up to the first null terminator, so bufferLength plays no part; an
-            // IntPtr.Zero buffer gives null.
-            string? propertyString = Marshal.PtrToStringAuto(pBuffer);
+            // Reads UTF-16 characters up to the first null terminator, so bufferLength plays no
+            // part; an IntPtr.Zero buffer gives null. (Device properties are UTF-16 on every
+            // platform, where PtrToStringAuto would read UTF-8 off Windows.)
+            string? propertyString = Marshal.PtrToStringUni(pBuffer);
             return propertyString;
         }
 
@@ -58,7 +59,7 @@ namespace Installer.Core.Services.Readers.DevicesReader.DeviceHelpers.DeviceMana
             // bytes become 10 characters; the multi-string's embedded and trailing nulls are part
             // of that count.
             int stringsTotalLength = (Int32)propertyBufferSize / Marshal.SizeOf(typeof(short));
-            string? s = Marshal.PtrToStringAuto(pBuffer, stringsTotalLength);
+            string? s = Marshal.PtrToStringUni(pBuffer, stringsTotalLength);
             // Splitting on null and dropping empty entries removes the double terminator, so
             // a\0b\0\0 gives [a, b]; a null read gives an empty read-only list.
             return s?.Split('\0', StringSplitOptions.RemoveEmptyEntries).ToList().AsReadOnly() ?? new ReadOnlyCollection<string>(new List<string>());
