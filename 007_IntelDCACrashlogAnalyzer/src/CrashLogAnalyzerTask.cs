@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using Intel.SUR.Common;
-using Intel.DCA.AnalyzerTask;
+using AnalyzerTask;
 using System.Text.RegularExpressions;
 
 namespace Intel.DCA.CrashlogAnalyzer

@@ -5,7 +5,7 @@ using System.Text;
 using System.IO;
 using Intel.SUR.Common;
 using Intel.SUR.Common.MetricsMap;
-using Intel.SUR.Common.SvcLogger;
+using static Intel.SUR.Common.SvcLogger;
 
 namespace AnalyzerTask
 {

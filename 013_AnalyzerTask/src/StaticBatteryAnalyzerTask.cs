@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Intel.SUR.Common;
-using Intel.SUR.Common.SvcLogger;
+using static Intel.SUR.Common.SvcLogger;
 
 namespace AnalyzerTask
 {

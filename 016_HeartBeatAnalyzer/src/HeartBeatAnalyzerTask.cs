@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.IO;
 using System.Windows;
-using System.Windows.Controls;
 using System.Reflection;
 using System.Security.Principal;
 using System.Data;

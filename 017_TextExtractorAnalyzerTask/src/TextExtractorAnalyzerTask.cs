@@ -235,7 +235,7 @@ namespace TextExtractorAnalyzerTask
         private void writeOutputFile(string outputFileName, string fileContents, AnalyzerTaskExecutionOptions options)
         {
             string targetFileName = outputFileName.ToUpper() + "_" + string.Format("{0:yyyy-MM-dd-H-mm-ss}", System.DateTime.Now);
-            string tempOutputFile = options.CollectorDataLocation + "\\" + targetFileName + WRITE_V8_EXT;
+            string tempOutputFile = Path.Combine(options.CollectorDataLocation, targetFileName + WRITE_V8_EXT);
             if (File.Exists(tempOutputFile))
             {
                 options.Logger.Log(SvcLogger.LogLevel.Info, "File already exists. Overwriting " );

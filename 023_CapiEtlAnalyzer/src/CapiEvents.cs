@@ -316,7 +316,7 @@ namespace CapiEtlAnalyzer
                 int[] eventids = { 1 };
                 Guid providerGuid = new Guid("FD841C8C-1FCA-4E79-AB50-2E06220F11D2");
                 string query = null;
-                status = etwHelper.CreateEventQuery(providerGuid, eventids, null, null, ref query);
+                status = etwHelper.CreateEventQuery(providerGuid, eventids, null, null, out query);
                 if (!status)
                 {
                     task.LogAtlMessage(SvcLogger.LogLevel.Error, SvcLogger.AtlErrorCodes.ATL_ERROR_DEPEND_FAILURE, "CAPI: Failed to create xml event query", CapiEtlAnalyzerTask.ID);

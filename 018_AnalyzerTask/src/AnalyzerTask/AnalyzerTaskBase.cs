@@ -106,6 +106,17 @@ namespace AnalyzerTask
 			}
         }
 
+        /// <summary>
+        /// As above, through the given options instead of ExecutionOption (017 calls it so).
+        /// </summary>
+        public void LogAtlMessage(SvcLogger.LogLevel logLevel, SvcLogger.AtlErrorCodes errCode, string msgText, string outputFile, AnalyzerTaskExecutionOptions options)
+        {
+            if (options != null)
+            {
+                Log(logLevel, errCode, msgText, GetATLAssemblyVersion().ToString(), Id, options.SystemGuid, options.Logger, outputFile);
+            }
+        }
+
         public static void Log(SvcLogger.LogLevel logLevel, SvcLogger.AtlErrorCodes errCode, string msgText, string atlAssemblyVersion, string atlId, string systemGuid, SvcLogger logger, string outputFile = "")
         {
             // Builds seven fields joined by the \x0001 character: tag, system GUID, version, task

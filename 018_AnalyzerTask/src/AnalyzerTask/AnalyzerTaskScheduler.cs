@@ -113,6 +113,17 @@ namespace AnalyzerTask
             return tasks;
         }
 
+        /// <summary>
+        /// The executions made by the last ScheduleTasks, so that a caller can report how each ended.
+        /// </summary>
+        public List<AnalyzerTaskExecution> GetTaskExecutions()
+        {
+            lock (_lock)
+            {
+                return null == _taskExecutions ? new List<AnalyzerTaskExecution>() : _taskExecutions.Values.ToList();
+            }
+        }
+
         public AnalyzerTaskExecution GetTaskExecution(string id)
         {
             if (string.IsNullOrWhiteSpace(id))

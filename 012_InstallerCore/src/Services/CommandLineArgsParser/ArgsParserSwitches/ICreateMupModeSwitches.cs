@@ -5,4 +5,7 @@ namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
 /// </summary>
 public interface ICreateMupModeSwitches
 {
+    string? CreateMupMode { get; }
+    string? Report { get; }
+    bool OutputFullLog { get; }
 }

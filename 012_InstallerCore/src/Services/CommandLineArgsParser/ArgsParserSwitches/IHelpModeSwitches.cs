@@ -5,4 +5,6 @@ namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
 /// </summary>
 public interface IHelpModeSwitches
 {
+    bool Help { get; }
+    string? LanguageCode { get; }
 }

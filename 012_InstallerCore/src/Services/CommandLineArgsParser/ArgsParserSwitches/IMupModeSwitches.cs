@@ -5,4 +5,9 @@ namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
 /// </summary>
 public interface IMupModeSwitches
 {
+    string? SpecialMupMode { get; }
+    string? Report { get; }
+    bool SingleLogFile { get; }
+    string? LanguageCode { get; }
+    bool OutputFullLog { get; }
 }

@@ -5,4 +5,13 @@ namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
 /// </summary>
 public interface IPassiveModeSwitches
 {
+    bool PassiveMode { get; }
+    string? Report { get; }
+    bool SingleLogFile { get; }
+    string? LanguageCode { get; }
+    bool OutputFullLog { get; }
+    bool TerminateProcesses { get; }
+    bool NoExtras { get; }
+    bool Overwrite { get; }
+    bool NoUninstall { get; }
 }

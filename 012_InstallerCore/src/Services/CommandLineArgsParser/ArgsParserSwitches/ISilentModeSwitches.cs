@@ -5,4 +5,15 @@ namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
 /// </summary>
 public interface ISilentModeSwitches
 {
+    bool SilentMode { get; }
+    bool SilentFreshMode { get; }
+    string? Report { get; }
+    bool SingleLogFile { get; }
+    string? LanguageCode { get; }
+    bool OutputFullLog { get; }
+    bool RebootRequired { get; }
+    bool TerminateProcesses { get; }
+    bool NoExtras { get; }
+    bool Overwrite { get; }
+    bool NoUninstall { get; }
 }

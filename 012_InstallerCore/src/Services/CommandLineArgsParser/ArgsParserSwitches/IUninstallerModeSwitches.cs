@@ -5,4 +5,11 @@ namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
 /// </summary>
 public interface IUninstallerModeSwitches
 {
+    bool UninstallerMode { get; }
+    string? Report { get; }
+    bool SingleLogFile { get; }
+    string? LanguageCode { get; }
+    bool OutputFullLog { get; }
+    bool RebootRequired { get; }
+    bool TerminateProcesses { get; }
 }

@@ -5,4 +5,5 @@ namespace Installer.Core.Services.CommandLineArgsParser.ArgsParserSwitches;
 /// </summary>
 public interface IVersionOnlyModeSwitches
 {
+    bool ShowVersion { get; }
 }

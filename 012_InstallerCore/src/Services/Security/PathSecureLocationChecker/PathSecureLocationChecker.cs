@@ -42,7 +42,9 @@ public class PathSecureLocationChecker : IPathSecureLocationChecker
             if (tempEnvironmentLocation2 != null && IsSameOrSubDirectory(directoryPath, tempEnvironmentLocation2))
                 return true;
 
-            if (Constants.UnsafeSpecialFoldersWithSubFolders.Any(f => directoryPath.StartsWith(Environment.GetFolderPath(f), StringComparison.OrdinalIgnoreCase)))
+            // A special folder this system lacks (Windows, System... on Linux) comes back empty, and
+            // every path starts with "": those folders are skipped; on Windows none is empty.
+            if (Constants.UnsafeSpecialFoldersWithSubFolders.Select(Environment.GetFolderPath).Any(f => f.Length > 0 && directoryPath.StartsWith(f, StringComparison.OrdinalIgnoreCase)))
                 return false;
 
             if (Constants.UnsafeSpecialFolders.Any(f =>directoryPath.Equals(Environment.GetFolderPath(f),StringComparison.OrdinalIgnoreCase)))
