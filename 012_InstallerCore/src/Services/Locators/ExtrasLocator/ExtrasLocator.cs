@@ -38,7 +38,8 @@ namespace Installer.Core.Services.Locators.ExtrasLocator
                 return null;
             }
 
-            const string shaderBinariesResourcesDirRelativePath = @"Resources\PrebuiltShaderBinaries";
+            // Joined with the system's separator (a "\" inside one name is no separator on Linux).
+            string shaderBinariesResourcesDirRelativePath = Path.Combine("Resources", "PrebuiltShaderBinaries");
             string shaderBinariesResourcesDirPath = Path.Combine(sourceDir.FullName, shaderBinariesResourcesDirRelativePath);
             if (!Directory.Exists(shaderBinariesResourcesDirPath))
             {
