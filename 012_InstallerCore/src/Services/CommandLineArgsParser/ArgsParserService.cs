@@ -2,7 +2,7 @@
  * Parses the installer's command line: the arguments come from the collector, are cleaned by the
  * preparer, and every token whose cleaned form is an option name of Switches is handed to
  * CommandLineParser as "--long" or "-s"; other tokens (values) go in unchanged, so a path such as
- * /tmp/x.log keeps its leading slash. Unknown tokens are left to the unknown-argument checker. On a
+ * /logs/x.log keeps its leading slash. Unknown tokens are left to the unknown-argument checker. On a
  * parse error the help text (built from the Lang texts) is shown, on the first failing custom checker
  * its message; either way ParseArgs returns false and ParsedSwitches stays as it was.
  */
