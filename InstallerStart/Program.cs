@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
+using System.IO;
 using System.Threading.Tasks;
 using Installer.Core;
 using Installer.Core.Services.Collectors.DeviceBundleCollector;
@@ -55,9 +56,10 @@ internal static class Program
             logFilePaths.Add(logFiles.DefaultInstallerLogFileFullPath);
         }
 
+        // A relative --report path is taken from the working folder (the logger alone would take it from the program's).
         if (switches.Report != null && logFiles.CreateLogFile(switches.Report))
         {
-            logFilePaths.Add(switches.Report);
+            logFilePaths.Add(Path.GetFullPath(switches.Report));
         }
 
         if (logFilePaths.Count == 0)

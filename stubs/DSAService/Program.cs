@@ -157,7 +157,7 @@ namespace DSAService
             if (!fromCache)
             {
                 _lastScan = DateTime.UtcNow;
-                if (forceRefresh)
+                if (forceRefresh && _remainingRefreshes > 0)
                 {
                     _remainingRefreshes--;
                 }

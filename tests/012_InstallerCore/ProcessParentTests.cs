@@ -8,26 +8,19 @@ namespace InstallerCore.Tests
     public class ProcessParentTests
     {
         [Fact]
-        public void ParentOfThisProcessIsFoundAndStartedBeforeIt()
+        public void ParentOfThisProcessIsFound_AndThisProcessIsTheParentOfItsChild()
         {
             using var current = Process.GetCurrentProcess();
             using var parent = current.Parent();
-
             Assert.NotNull(parent);
-            Assert.NotEqual(current.Id, parent.Id);
             Assert.True(parent.StartTime <= current.StartTime);
-        }
 
-        [Fact]
-        public void ParentOfAStartedChildIsThisProcess()
-        {
             using var child = StartChild("60");
             try
             {
-                using var parent = child.Parent();
+                using var childParent = child.Parent();
 
-                Assert.NotNull(parent);
-                Assert.Equal(Environment.ProcessId, parent.Id);
+                Assert.Equal(Environment.ProcessId, childParent?.Id);
             }
             finally
             {

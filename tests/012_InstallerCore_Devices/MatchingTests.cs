@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Installer.Core.Models.InfFileApiModels.Sections.Models.Identifiers.IdentifierTypes;
 using Installer.Core.Services.Collectors.DeviceBundleCollector;
 using Installer.Core.Services.DeviceInfFileMatcher.InstallerInfSelector;
-using Installer.Core.Services.DeviceInfFileMatcher.InstallerInfSelector.Selectors;
 using Installer.Core.Services.Readers.DevicesReader.DeviceModels;
 using Xunit;
 
@@ -23,9 +22,6 @@ public class MatchingTests
         HardwareIds = hardwareIds.Select(i => (IIdentifier)new PciDeviceIdentifier(i)).ToList(),
         CompatibleIds = compatibleIds.Select(i => (IIdentifier)new PciDeviceIdentifier(i)).ToList(),
     };
-
-    private static InstallerInfSelector InstallerSelector(Setup setup, params string[] packageInfs) =>
-        new(new IClassSelector[] { new MediaClassSelector() }, new GeneralClassSelector(), setup.Package(packageInfs), setup.Compatibility);
 
     [Fact]
     public async Task CompatibilityValidation_MatchesTheMostSpecificIdOfThisSystemsModelsSections()
@@ -68,7 +64,7 @@ public class MatchingTests
         var newer = setup.Write("pkg/b/iigd_dch.inf", Setup.Inf(Setup.DisplayGuid, "01/10/2026,32.0.101.2000", model));
         var unrelated = setup.Write("pkg/c/iigd_dch.inf", Setup.Inf(Setup.DisplayGuid, "01/10/2027,33.0.101.3000", @"%Gfx% = iDG2, PCI\VEN_8086&DEV_56A0"));
 
-        var infs = await InstallerSelector(setup, older, unrelated, newer).GetMatchingInfFilesForDeviceAsync(Gpu(new[] { @"PCI\VEN_8086&DEV_9A49" }));
+        var infs = await setup.Get<IInstallerInfSelector>().GetMatchingInfFilesForDeviceAsync(Gpu(new[] { @"PCI\VEN_8086&DEV_9A49" }));
 
         Assert.Equal(new[] { newer, older }, infs.Select(i => i.InfFilePath));
     }
@@ -113,14 +109,12 @@ public class MatchingTests
             @"%Gfx% = iTGL_w10, PCI\VEN_8086&DEV_9A49"));
         var audio = setup.Write("pkg/Audio/IntcDAud.inf", Setup.Inf(Setup.MediaGuid, "01/10/2026,10.29.0.1000",
             @"%Audio% = IntcDAud, INTELAUDIO\FUNC_01&VEN_8086&DEV_2812"));
-        var collector = new DeviceBundleCollector(setup.Devices, setup.DriverStore, InstallerSelector(setup, gfx, audio));
-
-        var bundles = await collector.IntelDevicesWithMatchingInfFiles;
+        var bundles = await setup.Get<IDeviceBundleCollector>().IntelDevicesWithMatchingInfFiles;
 
         Assert.Equal(2, bundles.Count);
         Assert.Equal(gfx, bundles.Single(b => b.Device is DisplayDevice).BestMatchingInstallerInf?.InfFilePath);
         Assert.Equal(audio, bundles.Single(b => b.Device is MediaDevice).BestMatchingInstallerInf?.InfFilePath);
-        var report = new DeviceBundleDetailsPreparer(setup.Compatibility).PrepareDetailedInfoAboutDeviceBundles(bundles, "Devices:");
+        var report = setup.Get<IDeviceBundleDetailsPreparer>().PrepareDetailedInfoAboutDeviceBundles(bundles, "Devices:");
         string Block(string device) // the report's part on one device
         {
             var start = report.IndexOf("Device name: " + device, StringComparison.Ordinal);

@@ -2,28 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Installer.Core;
 using Installer.Core.Models.Enums;
 using Installer.Core.Models.InfFileApiModels.Sections.DDInstall;
-using Installer.Core.Services.Readers.Helpers.ManufacturerDefiner;
 using Installer.Core.Services.Readers.InfFilesReader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers.GfxPurposeDefiner;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.DisplayInfFileLoader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.DisplayInfFileLoader.Loaders;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.AudioDriverDefiner;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.DestinationDirsSectionReader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.GfxDriverDefiner;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.InfFileDesignDefiner;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.ManufacturerSectionReader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.ModelsSectionsReader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.Helpers.VersionSectionReader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.InfFileBaseLoader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.InfFileBaseLoader.Loaders;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.MediaInfFileLoader;
-using Installer.Core.Services.Readers.InfFilesReader.InfFileLoader.Loaders.MediaInfFileLoader.Loaders;
 using Installer.Core.Services.Readers.InfFilesReader.InfFileModels;
 using Installer.Core.Utilities.Logging;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace InstallerCoreInf.Tests;
@@ -108,25 +93,8 @@ public class InfFactoryTests
         Logger.PrepareLogger(null!, null!, new[] { Path.Combine(Path.GetTempPath(), "InstallerCoreInf.Tests.log") });
     }
 
-    internal static InfFileFactory CreateFactory()
-    {
-        var versionReader = new VersionSectionReader();
-        var baseLoader = new InfFileBaseLoader(new IBaseLoader[]
-        {
-            new VersionSectionLoader(versionReader),
-            new ManufacturerSectionLoader(new ManufacturerSectionReader()),
-            new ModelsSectionsLoader(new ModelsSectionsReader(), new ManufacturerSectionReader()),
-            new ManufacturerLoader(new ManufacturerDefiner(), versionReader),
-            new InfFileDesignLoader(new InfFileDesignDefiner()),
-            new DestinationDirsSectionLoader(new DestinationDirsSectionReader()),
-        });
-        var loaders = new ILoader[]
-        {
-            new DisplayInfFileLoader(new IDisplayLoader[] { new GfxDriverInfoLoader(new GfxDriverDefiner()), new GfxInfFilePurposeLoader(new GfxDchPurposeDefiner()) }),
-            new MediaInfFileLoader(new IMediaLoader[] { new AudioDriverInfoLoader(new AudioDriverDefiner()) }),
-        };
-        return new InfFileFactory(new InfFileLoader(loaders, baseLoader));
-    }
+    internal static IInfFileFactory CreateFactory() =>
+        new ServiceCollection().AddInstallerCore().BuildServiceProvider().GetRequiredService<IInfFileFactory>();
 
     internal static string Write(string dir, string name, string text)
     {
