@@ -6,7 +6,7 @@
  *   AnalyzerTaskHost --db <collector database> --data <data folder> [--policy <policy.json>] [--guid <system GUID>]
  *
  * The reports (*.V8) and the log SURV8_2_log_SurSvc.txt go to the data folder, where the tasks also
- * keep their temporary databases (*.atldb, removed at the start of a run). The policy defaults
+ * keep their temporary databases (*.atldb, removed at the start of a run, but for the stores that tasks add to). The policy defaults
  * to default-policy.json beside the program; the GUID defaults to the policy's SystemGuid.
  * Exit code: 0 when every configured task was registered and ran to completion, 1 when one was
  * not registered or ended faulted or cancelled, 2 for bad input.
@@ -91,8 +91,10 @@ namespace AnalyzerTaskHost
             }
 
             // The tasks build their temporary databases (*.atldb) anew in the data folder; those of
-            // an earlier run would make their CREATE TABLE statements fail.
-            foreach (string workDb in Directory.GetFiles(dataFolder, "*.atldb"))
+            // an earlier run would make their CREATE TABLE statements fail. The stores that tasks add
+            // to from run to run stay.
+            var keptStores = new[] { BoundnessEventsAnalyzerTask.BoundnessEventsAnalyzerTask.BoundnessDbName, PnPEventsDb.ATLDbName };
+            foreach (string workDb in Directory.GetFiles(dataFolder, "*.atldb").Where(f => !keptStores.Contains(Path.GetFileName(f))))
             {
                 logger.Log(SvcLogger.LogLevel.Information, "Removing the previous run's " + Path.GetFileName(workDb));
                 CommonHelper.SafeDeleteFile(workDb, logger);

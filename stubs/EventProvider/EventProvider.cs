@@ -5,7 +5,7 @@ using System;
 
 namespace System.Diagnostics.Eventing
 {
-    public class EventProvider : IDisposable
+    public class EventProvider
     {
         private readonly Guid providerGuid;
         private bool closed;
@@ -33,11 +33,6 @@ namespace System.Diagnostics.Eventing
         public void Close()
         {
             closed = true;
-        }
-
-        public void Dispose()
-        {
-            Close();
         }
     }
 }

@@ -494,11 +494,16 @@ namespace TbtControllerStandIn
             uint state = (uint)(update?.State ?? UpdateState.Idle);
             uint written = update?.BytesWritten ?? 0;
             uint length = (uint)(update?.Image.Length ?? 0);
+            byte[] reply = Reply(o => o.Write(2u) & o.WriteField(route) & o.Write(state) & o.Write(written) & o.Write(length));
+            if (reply.Length > outLength)
+            {
+                throw new DriverError(ERROR_INSUFFICIENT_BUFFER); // before the update moves on, so the retry sees this step
+            }
             if (update != null)
             {
                 AdvanceFirmwareUpdate(router, update);
             }
-            return Reply(o => o.Write(2u) & o.WriteField(route) & o.Write(state) & o.Write(written) & o.Write(length));
+            return reply;
         }
 
         private void AdvanceFirmwareUpdate(Router router, FirmwareUpdate update)
