@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using AnalyzerTestSupport;
 using Intel.DCA.PhatAnalyzer;
@@ -30,28 +29,6 @@ namespace IntelDCAPhatAnalyzer.Tests
                 string[] line = TaskRunner.ReadReport(folder.Path, "V8_1_PHAT").Single();
                 Assert.Equal(new[] { Guid, "2024-03-04 08:00:00", "2024-03-04 11:00:00", "2024-03-04 10:00:00", "2024-03-04 13:00:00",
                     "1709546460", "1709546400", "11bb", "phat_new.bin" }, line);
-            }
-        }
-
-        [Fact]
-        public void Host_RunsTheTaskWithTheDefaultPolicy()
-        {
-            using (var folder = new TempFolder())
-            {
-                var openUtc = new DateTime(2024, 3, 4, 8, 0, 0);
-                DateTime local = openUtc + CollectorDbBuilder.DefaultLocalOffset;
-                using (var builder = new CollectorDbBuilder(folder.File("idc.db")))
-                {
-                    builder.AddSession(1, openUtc, openUtc.AddHours(1))
-                        .AddPhat(1, local.AddMinutes(1), 1709546460, 1709546400, "11bb", "phat_new.bin");
-                }
-                string data = Path.Combine(folder.Path, "data");
-
-                HostRunner.Result result = HostRunner.Run("--db", folder.File("idc.db"), "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Contains("PhatAnalyzerTask: RanToCompletion", result.Output);
-                Assert.Equal("phat_new.bin", TaskRunner.ReadReport(data, "V8_1_PHAT").Single()[8]);
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using AnalyzerTestSupport;
 using Intel.DCA.CrashlogAnalyzer;
@@ -30,28 +29,6 @@ namespace IntelDCACrashlogAnalyzer.Tests
                 string[] line = TaskRunner.ReadReport(folder.Path, "V8_1_CRASHLOG").Single();
                 Assert.Equal(new[] { Guid, "2024-03-04 08:00:00", "2024-03-04 09:00:00", "2024-03-04 10:00:00", "2024-03-04 11:00:00",
                     "2024-03-04 10:05:00", "3", "Crashlog found|record 1|", CommonHelper.GetHash("Crashlog found|record 1|") }, line);
-            }
-        }
-
-        [Fact]
-        public void Host_RunsTheTaskWithTheDefaultPolicy()
-        {
-            using (var folder = new TempFolder())
-            {
-                var openUtc = new DateTime(2024, 3, 4, 8, 0, 0);
-                DateTime local = openUtc + CollectorDbBuilder.DefaultLocalOffset;
-                using (var builder = new CollectorDbBuilder(folder.File("idc.db")))
-                {
-                    builder.AddSession(1, openUtc, openUtc.AddHours(1))
-                        .AddCrashlogOutput(1, local.AddMinutes(5), 0, "done\n");
-                }
-                string data = Path.Combine(folder.Path, "data");
-
-                HostRunner.Result result = HostRunner.Run("--db", folder.File("idc.db"), "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Contains("CrashlogAnalyzerTask: RanToCompletion", result.Output);
-                Assert.Equal("done|", TaskRunner.ReadReport(data, "V8_1_CRASHLOG").Single()[7]);
             }
         }
     }

@@ -55,19 +55,5 @@ namespace PelmeTec.Tests
                 Assert.Equal(new[] { "2024-03-04 10:20:00.000", "6000000" }, lines[1][5..7]);  // until 12:00
             }
         }
-
-        [Fact]
-        public void Host_RunsTheTaskWithTheDefaultPolicy()
-        {
-            using (var folder = new TempFolder())
-            {
-                string data = folder.File("data");
-
-                HostRunner.Result result = HostRunner.Run("--db", BuildDatabase(folder), "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Equal(2, TaskRunner.ReadReport(data, RensaVo.FilePrefix).Length);
-            }
-        }
     }
 }

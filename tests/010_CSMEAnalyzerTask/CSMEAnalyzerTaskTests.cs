@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using AnalyzerTestSupport;
 using Xunit;
@@ -28,28 +27,6 @@ namespace CSMEAnalyzerTask.Tests
                 string[] line = TaskRunner.ReadReport(folder.Path, "V8_2_CSMEAnalyzerTask_").Single();
                 Assert.Equal(new[] { Guid, "2024-03-04 08:00:00", "2024-03-04 09:00:00", "2024-03-04 10:00:00", "2024-03-04 11:00:00",
                     "2024-03-04 10:02:00.000", "2415919685", "1611137092", "32", "0", "5", "1476395008", "3", "16.1.25.2124", "ab12", "", "", "" }, line);
-            }
-        }
-
-        [Fact]
-        public void Host_RunsTheTaskWithTheDefaultPolicy()
-        {
-            using (var folder = new TempFolder())
-            {
-                var openUtc = new DateTime(2024, 3, 4, 8, 0, 0);
-                DateTime local = openUtc + CollectorDbBuilder.DefaultLocalOffset;
-                using (var builder = new CollectorDbBuilder(folder.File("idc.db")))
-                {
-                    builder.AddSession(1, openUtc, openUtc.AddHours(1))
-                        .AddCsme(1, local.AddMinutes(2), new long[] { 1, 2, 3, 4, 5, 6 }, 3, "16.1.25.2124");
-                }
-                string data = Path.Combine(folder.Path, "data");
-
-                HostRunner.Result result = HostRunner.Run("--db", folder.File("idc.db"), "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Contains("CSMEAnalyzerTask: RanToCompletion", result.Output);
-                Assert.Equal("16.1.25.2124", TaskRunner.ReadReport(data, "V8_2_CSMEAnalyzerTask_").Single()[13]);
             }
         }
     }

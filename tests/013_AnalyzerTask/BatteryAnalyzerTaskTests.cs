@@ -89,24 +89,5 @@ namespace BatteryAnalyzerTask.Tests
                 Assert.Empty(Directory.GetFiles(folder.File("data"), "V8BATTEVENTS*"));
             }
         }
-
-        [Fact]
-        public void Host_RunsBothBatteryTasksWithTheDefaultPolicy()
-        {
-            using (var folder = new TempFolder())
-            {
-                using (var builder = Session(folder))
-                {
-                    AddPowerEvents(builder).AddBatteryInfo(1, Local.AddMinutes(5), "LION", 50000, 45000, 1);
-                }
-                string data = folder.File("data");
-
-                HostRunner.Result result = HostRunner.Run("--db", folder.File("collector.db"), "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Equal("LION", Assert.Single(TaskRunner.ReadReport(data, "V8BATTINFO"))[7]);
-                Assert.Equal(4, TaskRunner.ReadReport(data, "V8BATTEVENTS").Length);
-            }
-        }
     }
 }

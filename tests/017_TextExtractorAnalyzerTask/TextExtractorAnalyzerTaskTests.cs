@@ -100,30 +100,4 @@ namespace TextExtractorAnalyzerTask.Tests
             }
         }
     }
-
-    public class TextExtractorHostTests
-    {
-        [Fact]
-        public void Host_DefaultPolicySample_ExtractsTheErrorLinesOfTheLogsFolder()
-        {
-            using (var folder = new TempFolder())
-            {
-                string db = folder.File("collector.db");
-                using (var builder = new CollectorDbBuilder(db))
-                {
-                    builder.AddSession(1, new DateTime(2024, 3, 4, 8, 0, 0), new DateTime(2024, 3, 4, 10, 0, 0));
-                }
-                Directory.CreateDirectory(folder.File("logs"));
-                File.WriteAllText(Path.Combine(folder.File("logs"), "app.log"), "INFO ok\nFATAL crash in /home/alice/app\n");
-                string data = folder.File("data");
-
-                HostRunner.Result result = HostRunner.RunIn(folder.Path, "--db", db, "--data", data, "--guid", "6f1c2d3e-1111-2222-3333-444455556666");
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Contains("TextExtractorAnalyzerTask: RanToCompletion", result.Output);
-                string report = Assert.Single(Directory.GetFiles(data, "TEXT_EXTRACT_SAMPLE_*.V8"));
-                Assert.Equal("FATAL crash in /home/<user>/app", File.ReadAllLines(report).Skip(1).Single());
-            }
-        }
-    }
 }

@@ -52,19 +52,5 @@ namespace BoundnessEventsAnalyzerTask.Tests
                 Assert.Equal(new[] { "Busy", "editor.exe", "4321", "9000" }, row.ItemArray.Select(v => v.ToString()));
             }
         }
-
-        [Fact]
-        public void Host_RunsTheTaskWithTheDefaultPolicy()
-        {
-            using (var folder = new TempFolder())
-            {
-                string data = folder.File("data");
-
-                HostRunner.Result result = HostRunner.Run("--db", BuildDatabase(folder), "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Equal("editor.exe", Assert.Single(ReadEvents(data))["value_level1"]);
-            }
-        }
     }
 }

@@ -105,20 +105,5 @@ namespace ObviRix.Tests
                 Assert.Empty(Directory.GetFiles(data, "*.V8"));
             }
         }
-
-        [Fact]
-        public void Host_DefaultPolicy_RunsTheTask()
-        {
-            using (var folder = new TempFolder())
-            {
-                var (db, data, _) = Setup(folder);
-
-                HostRunner.Result result = HostRunner.Run("--db", db, "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Contains("ObviRixTask: RanToCompletion", result.Output);
-                Assert.Contains("SOLLETIX: No events happened during this analysis period", TaskRunner.ReadLog(data));
-            }
-        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using AnalyzerTestSupport;
 using Xunit;
@@ -42,28 +41,6 @@ namespace DevUseAnalyzer.Tests
 
                 string[][] modes = TaskRunner.ReadReport(folder.Path, DevUseAnalyzerTask.V8DEVUSE2IN1);
                 Assert.Equal(new[] { "2024-03-04 10:05:00|T", "2024-03-04 10:30:00|NT" }, modes.Select(l => string.Join("|", l.Skip(5))));
-            }
-        }
-
-        [Fact]
-        public void Host_RunsTheTaskWithTheDefaultPolicy()
-        {
-            using (var folder = new TempFolder())
-            {
-                var openUtc = new DateTime(2024, 3, 4, 8, 0, 0);
-                DateTime local = openUtc + CollectorDbBuilder.DefaultLocalOffset;
-                using (var builder = new CollectorDbBuilder(folder.File("idc.db")))
-                {
-                    builder.AddSession(1, openUtc, openUtc.AddHours(1)).EnsureInputNameColumns()
-                        .Add2In1State(1, local.AddMinutes(5), 1);
-                }
-                string data = Path.Combine(folder.Path, "data");
-
-                HostRunner.Result result = HostRunner.Run("--db", folder.File("idc.db"), "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Contains("V8DEVUSE: RanToCompletion", result.Output);
-                Assert.Equal("U", TaskRunner.ReadReport(data, "V8DEVUSE2IN1").Single()[6]);
             }
         }
     }

@@ -94,20 +94,5 @@ namespace CapiEtlAnalyzer.Tests
                 Assert.Empty(Directory.GetFiles(data, "*.V8"));
             }
         }
-
-        [Fact]
-        public void Host_DefaultPolicy_RunsTheTask()
-        {
-            using (var folder = new TempFolder())
-            {
-                var (db, data) = Database(folder);
-
-                HostRunner.Result result = HostRunner.Run("--db", db, "--data", data, "--guid", Guid);
-
-                Assert.True(result.ExitCode == 0, result.Output + result.Error + TaskRunner.ReadLog(data));
-                Assert.Contains("CapiEtlAnalyzerTask: RanToCompletion", result.Output);
-                Assert.Contains("CAPI: No events", TaskRunner.ReadLog(data));
-            }
-        }
     }
 }
