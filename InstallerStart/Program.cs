@@ -57,7 +57,7 @@ internal static class Program
         }
 
         // A relative --report path is taken from the working folder (the logger alone would take it from the program's).
-        if (switches.Report != null && logFiles.CreateLogFile(switches.Report))
+        if (switches.Report != null && logFiles.CreateLogFile(Path.GetFullPath(switches.Report)))
         {
             logFilePaths.Add(Path.GetFullPath(switches.Report));
         }

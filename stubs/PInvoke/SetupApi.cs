@@ -4,10 +4,17 @@
 // FixedElementField, the way the code reads them.
 using System;
 using System.Runtime.InteropServices;
-using FILETIME = System.Runtime.InteropServices.ComTypes.FILETIME;
 
 namespace PInvoke
 {
+    /// <summary>The native FILETIME: two unsigned 32-bit halves of a count of 100-nanosecond intervals.</summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct FILETIME
+    {
+        public uint dwLowDateTime;
+        public uint dwHighDateTime;
+    }
+
     public static partial class SetupApi
     {
         private const string SetupApiDll = "setupapi.dll";

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Installer.Core;
 using Installer.Core.Models.Enums;
@@ -107,7 +108,9 @@ public class InfFactoryTests
     [Fact]
     public async Task DisplayInf_IsReadIntoTheModel()
     {
-        var path = Write(NewDir(), "iigd_dch.inf", DisplayInf);
+        // the install sections decorated with this machine's architecture, as Windows looks for them
+        var arch = RuntimeInformation.OSArchitecture == Architecture.Arm64 ? "arm64" : "amd64";
+        var path = Write(NewDir(), "iigd_dch.inf", DisplayInf.Replace("iTGL_w10.NTamd64", "iTGL_w10.NT" + arch));
 
         var inf = Assert.IsType<DisplayInfFile>(Assert.Single(await CreateFactory().CreateInfFilesFromPathsAsync(new[] { path })));
 
@@ -131,7 +134,7 @@ public class InfFactoryTests
         Assert.Equal(new[] { @"PCI\VEN_8086&CC_0300" }, tgl.CompatibleIds);
 
         var install = Assert.Single(tgl.DdInstallSections.OfType<DDInstallSection>());
-        Assert.Equal("iTGL_w10.NTamd64", install.SectionName);
+        Assert.Equal("iTGL_w10.NT" + arch, install.SectionName);
         var copied = install.CopyFilesDirectives.SelectMany(d => d.CopyFilesSections).SelectMany(c => c.CopyFilesListEntries);
         Assert.Equal(new[] { "igdumdim64.dll", "igd10iumd64.dll", "igdkmd64.sys" }, copied.Select(e => e.DestinationFileName));
         var registry = install.AddRegDirectives.SelectMany(d => d.AddRegistrySections).SelectMany(r => r.AddRegistryEntries).ToList();

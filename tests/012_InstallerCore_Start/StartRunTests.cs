@@ -69,10 +69,11 @@ public class StartRunTests
             HardwareIds = PCI\VEN_8086&DEV_9A49&SUBSYS_22128086&REV_01, PCI\VEN_8086&DEV_9A49&SUBSYS_22128086, PCI\VEN_8086&DEV_9A49&CC_030000
             CompatibleIds = PCI\VEN_8086&DEV_9A49&REV_01, PCI\VEN_8086&DEV_9A49, PCI\VEN_8086
             """);
-        var log = Path.Combine(dir, "report", "run.log");
+        var log = Path.Combine(dir, "run.log"); // a bare file name: the report lands in the current folder
 
-        var start = new ProcessStartInfo(Path.Combine(package, OperatingSystem.IsWindows() ? "InstallerStart.exe" : "InstallerStart"), ["--report", log])
+        var start = new ProcessStartInfo(Path.Combine(package, OperatingSystem.IsWindows() ? "InstallerStart.exe" : "InstallerStart"), ["--report", "run.log"])
         {
+            WorkingDirectory = dir,
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         };

@@ -54,6 +54,8 @@ namespace AnalyzerTaskHost.Tests
                 string data = Path.Combine(folder.Path, "data");
                 Directory.CreateDirectory(folder.File("logs"));   // read by the policy's text-extract sample
                 File.WriteAllText(Path.Combine(folder.File("logs"), "app.log"), "INFO ok\nFATAL crash in /home/alice/app\n");
+                // The host process inherits XDG_DATA_HOME: 005's dsa-snapshot.xml lands in this test's folder, not the user's.
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", folder.Path);
 
                 HostRunner.Result result = HostRunner.RunIn(folder.Path, "--db", db, "--data", data, "--guid", Guid);
 
@@ -63,6 +65,7 @@ namespace AnalyzerTaskHost.Tests
                 Assert.All(statuses, s => Assert.EndsWith(": RanToCompletion", s));
                 Assert.Contains("ObviRixTask: RanToCompletion", statuses);
                 Assert.Contains("CapiEtlAnalyzerTask: RanToCompletion", statuses);
+                Assert.True(File.Exists(Path.Combine(folder.Path, "Intel\\SUR\\IDSA", "dsa-snapshot.xml")));
 
                 string[] interval = { Guid, "2024-03-04 08:00:00", "2024-03-04 10:00:00", "2024-03-04 10:00:00", "2024-03-04 12:00:00" };
                 foreach (string prefix in new[] { "V8WIFICARD", "V8_2_WIFISTATE", "V8WIFIERROR", "V8WIFIAP", "V8HEART_BEAT_TASK", "V8HEART_BEAT_SERVICE", "V8_1_PLIST" })

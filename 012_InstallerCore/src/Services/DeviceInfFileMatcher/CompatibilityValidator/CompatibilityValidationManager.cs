@@ -149,7 +149,7 @@ public class CompatibilityValidationManager : ICompatibilityValidationManager
 
     private static int ToNumber(string? part) => int.TryParse(part, out var n) ? n : 0;
 
-    private static string ThisArchitecture => RuntimeInformation.OSArchitecture switch
+    internal static string ThisArchitecture => RuntimeInformation.OSArchitecture switch
     {
         Architecture.X64 => "amd64",
         Architecture.X86 => "x86",

@@ -1,4 +1,5 @@
 using Installer.Core.Models.Enums;
+using Installer.Core.Services.DeviceInfFileMatcher.CompatibilityValidator;
 using Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers;
 using Installer.Core.Utilities.Logging;
 using System;
@@ -43,8 +44,8 @@ namespace Installer.Core.Models.InfFileApiModels.Sections.DDInstall.Factory
 
         public ICollection<IDdInstallSection> CreateAllDDInstallSections(string mainSectionName)
         {
-            // As Windows on x64 does: the section with the platform decoration first ([Install.NTamd64], [Install.NT]).
-            mainSectionName = new[] { mainSectionName + ".NTamd64", mainSectionName + ".NT" }.FirstOrDefault(IsSectionExist) ?? mainSectionName;
+            // As Windows does: the section decorated with this machine's architecture first ([Install.NTamd64], [Install.NT]).
+            mainSectionName = new[] { mainSectionName + ".NT" + CompatibilityValidationManager.ThisArchitecture, mainSectionName + ".NT" }.FirstOrDefault(IsSectionExist) ?? mainSectionName;
             VerifyPossibilityOfSectionCreation(mainSectionName);
 
             List<IDdInstallSection> sections = new();
