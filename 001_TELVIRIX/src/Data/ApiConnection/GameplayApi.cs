@@ -68,10 +68,10 @@ internal class GameplayApi
         try
         {
             string result = null!;
-            Task.Run(async () => result = await Get(urlPath)).Wait();
+            Task.Run(async () => result = await Get(urlPath)).GetAwaiter().GetResult();
             returnedValue = result;
         }
-        catch (System.Net.WebException e)
+        catch (Exception e) when (e is System.Net.WebException or HttpRequestException)
         {
             Logger.Error("Connection error");
             Logger.Error(e.Message);
@@ -94,10 +94,10 @@ internal class GameplayApi
         try
         {
             T? result = default;
-            Task.Run(async () => result = await Get<T>(urlPath)).Wait();
+            Task.Run(async () => result = await Get<T>(urlPath)).GetAwaiter().GetResult();
             returnedValue = result;
         }
-        catch (WebException e)
+        catch (Exception e) when (e is WebException or HttpRequestException)
         {
             Logger.Error("Connection error");
             Logger.Error(e.Message);
