@@ -78,7 +78,7 @@ internal class EAAppDetector : BaseDetector
 					Logger.Verbose("Install Location not found in file " + text2);
 					continue;
 				}
-				text3 = text3.Replace(InstallLocationPattern, "").Trim();
+				text3 = Regex.Replace(text3, Regex.Escape(InstallLocationPattern), "", RegexOptions.IgnoreCase).Trim();
 				string path2 = Uri.UnescapeDataString(text3);
 				string text4 = System.IO.Path.Combine(path2, eAAppDetectorArgs.ExePath);
 				Logger.Info("Checking executable (" + text4 + ")");
@@ -147,7 +147,7 @@ internal class EAAppDetector : BaseDetector
 	{
 		try
 		{
-			RegistryKey eAAppMainKey = GetEAAppMainKey();
+			using RegistryKey eAAppMainKey = GetEAAppMainKey();
 			return eAAppMainKey?.GetValue(key)?.ToString();
 		}
 		catch (Exception)
