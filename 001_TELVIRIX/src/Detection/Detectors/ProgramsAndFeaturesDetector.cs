@@ -86,25 +86,25 @@ internal class ProgramsAndFeaturesDetector : BaseDetector
 
         try
         {
-            var regKey = Registry.LocalMachine.OpenSubKey(UninstallKey);
+            using var regKey = Registry.LocalMachine.OpenSubKey(UninstallKey);
 
             Common.Logger.Verbose($"Looking in: {regKey}");
 
-            var key = regKey?.OpenSubKey(keyToFind);
+            using var key = regKey?.OpenSubKey(keyToFind);
 
             if (key != null)
             {
                 return key.GetValue("InstallLocation")?.ToString();
             }
 
-            regKey = Registry.LocalMachine.OpenSubKey(UninstallKey64);
-            Common.Logger.Verbose($"Key not found, looking in: {regKey}");
+            using var regKey64 = Registry.LocalMachine.OpenSubKey(UninstallKey64);
+            Common.Logger.Verbose($"Key not found, looking in: {regKey64}");
 
-            key = regKey?.OpenSubKey(keyToFind);
+            using var key64 = regKey64?.OpenSubKey(keyToFind);
 
-            if (key != null)
+            if (key64 != null)
             {
-                return key.GetValue("InstallLocation")?.ToString();
+                return key64.GetValue("InstallLocation")?.ToString();
             }
 
             Common.Logger.Warning("Unable to find key");
