@@ -77,8 +77,17 @@ internal class ProgramsAndFeaturesSearchDetector : BaseDetector
     private string? SearchForPossibleInstallLocation(RegistryKey baseKey, string publisher, string appName)
     {
         Common.Logger.Verbose($"Determining correct key in registry for {baseKey}");
-        var result = SearchInRegistry(baseKey.OpenSubKey(UninstallKey), publisher, appName);
-        return result ?? SearchInRegistry(baseKey.OpenSubKey(UninstallKeyMixMode), publisher, appName);
+        using (var uninstallKey = baseKey.OpenSubKey(UninstallKey))
+        {
+            var result = SearchInRegistry(uninstallKey, publisher, appName);
+            if (result != null)
+            {
+                return result;
+            }
+        }
+
+        using var mixModeKey = baseKey.OpenSubKey(UninstallKeyMixMode);
+        return SearchInRegistry(mixModeKey, publisher, appName);
     }
 
     private string? SearchInRegistry(RegistryKey? parentKey, string publisher, string appName)
@@ -92,7 +101,7 @@ internal class ProgramsAndFeaturesSearchDetector : BaseDetector
 
         foreach (var subKey in parentKey.GetSubKeyNames())
         {
-            var key = parentKey.OpenSubKey(subKey);
+            using var key = parentKey.OpenSubKey(subKey);
 
             if (key == null)
             {
