@@ -179,7 +179,7 @@ internal class SteamDetector : BaseDetector
     {
         try
         {
-            var steamRegistryKey = GetSteamMainKey();
+            using var steamRegistryKey = GetSteamMainKey();
             var result = steamRegistryKey?.GetValue(key);
             return result?.ToString();
         }
@@ -208,7 +208,13 @@ internal class SteamDetector : BaseDetector
     private static IEnumerable<string> ReadLibraryFoldersFile(string steamappsPath)
     {
         var regex = new Regex("\\\"path\"\\s*\\\"(.+)\\\"");
-        var text = File.ReadAllText(Path.Combine(steamappsPath, LibraryFoldersFileName));
+        var libraryFoldersFilePath = Path.Combine(steamappsPath, LibraryFoldersFileName);
+        if (!File.Exists(libraryFoldersFilePath))
+        {
+            return new List<string>();
+        }
+
+        var text = File.ReadAllText(libraryFoldersFilePath);
         var matches = regex.Matches(text);
 		var result = new List<string>();
         foreach (Match match in matches)
