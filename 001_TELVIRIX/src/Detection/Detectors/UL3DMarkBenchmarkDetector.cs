@@ -33,8 +33,8 @@ internal class UL3DMarkBenchmarkDetector : BaseDetector
         if (File.Exists(customPathFile))
         {
             var customPath = File.ReadAllText(customPathFile).Trim();
-            customPath = Path.GetFullPath(customPath);
-            if (!customPath.PathIsUNC())
+            customPath = customPath.Length == 0 ? customPath : Path.GetFullPath(customPath);
+            if (customPath.Length > 0 && !customPath.PathIsUNC())
             {
                 basePath.Add(Path.Combine(customPath, detectorArgs.ExeRelativePath));
             }
