@@ -39,7 +39,9 @@ internal class UbisoftConnectDetector : BaseDetector
             return null;
         }
 
-        var gameInstallLocation = _ubisoftConnectRegistryKey.OpenSubKey("Installs")?.OpenSubKey(detectorArgs.RegistryAppId)?.GetValue("InstallDir") as string;
+        using var installsKey = _ubisoftConnectRegistryKey.OpenSubKey("Installs");
+        using var gameKey = installsKey?.OpenSubKey(detectorArgs.RegistryAppId);
+        var gameInstallLocation = gameKey?.GetValue("InstallDir") as string;
 
         Logger.Verbose("Validating game installation path (" + gameInstallLocation + ")");
         if (string.IsNullOrWhiteSpace(gameInstallLocation))
