@@ -24,7 +24,7 @@ internal class WindowsGameModeDetector : BaseDetector
             return null;
         }
         
-        RegistryKey? baseRegKey = Registry.CurrentUser.OpenSubKey(@"System\GameConfigStore\Children\");
+        using RegistryKey? baseRegKey = Registry.CurrentUser.OpenSubKey(@"System\GameConfigStore\Children\");
         if (baseRegKey == null)
         {
             Logger.Warning("GameConfigStore not found");
@@ -35,7 +35,7 @@ internal class WindowsGameModeDetector : BaseDetector
         foreach (string subKeyName in baseRegKey.GetSubKeyNames())
         {
             Logger.Verbose("Checking entry " + subKeyName);
-            RegistryKey? key = baseRegKey.OpenSubKey(subKeyName);
+            using RegistryKey? key = baseRegKey.OpenSubKey(subKeyName);
             string? regGuid = key?.GetValue("GameDVR_GameGUID")?.ToString();
             if (parsedArgs.GameGuid == regGuid)
             {
