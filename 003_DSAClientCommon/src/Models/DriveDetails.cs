@@ -6,7 +6,7 @@ namespace DSAClientCommon.Models
     {
         public string? Caption { get; set; }
 
-        public List<Dictionary<string, string>> Properties { get; }
+        public List<Dictionary<string, string>> Properties { get; set; }
 
         public DriveDetails()
         {
