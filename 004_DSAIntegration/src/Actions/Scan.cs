@@ -47,10 +47,10 @@ namespace DSAIntegration.Actions
 
                 var response = await restClient.GetResponseFromServiceAsync(uri, cancelToken);
 
-                // Any reply that parses without an exception counts as Success, even when the
-                // result is null.
+                // A reply counts as Success only when it parses without an exception to a
+                // non-null result.
                 scanResults = ScanResults.FromJson(response);
-                resultCode = IdsaResultCode.Success;
+                resultCode = scanResults != null ? IdsaResultCode.Success : IdsaResultCode.Error;
             }
             catch (OperationCanceledException e)
             {
