@@ -88,7 +88,7 @@ namespace DSAIntegration.Clients
         }
 
         /// <summary>
-        /// Blocks the calling thread with Wait, and its token source cancels 10 milliseconds after
+        /// Blocks the calling thread until the reply, and its token source cancels 10 milliseconds after
         /// it is created.
         /// </summary>
         public void Get(Uri uri)
@@ -97,7 +97,7 @@ namespace DSAIntegration.Clients
             try
             {
                 // Call synchronously
-                _httpClient.GetAsync(uri, downloadTimeoutCancellationSource.Token).Wait();
+                using var response = _httpClient.GetAsync(uri, downloadTimeoutCancellationSource.Token).GetAwaiter().GetResult();
             }
             catch (TaskCanceledException)
             {
