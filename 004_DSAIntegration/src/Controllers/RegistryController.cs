@@ -15,14 +15,14 @@ namespace DSAIntegration.Controllers
         /// </summary>
         public static bool FindSubKeyMultiStringValue(RegistryHive hive, string parentKey, string childKey, string expectedValue, bool force32Bit = false)
         {
-            using (RegistryKey key32 = GetRegistryKey(RegistryHive.LocalMachine, parentKey, force32Bit))
+            using (RegistryKey key32 = GetRegistryKey(hive, parentKey, force32Bit))
             {
                 if (key32 != null)
                 {
                     var subkeyNames = key32.GetSubKeyNames();
                     foreach (string subkeyName in subkeyNames)
                     {
-                        using (RegistryKey subkey = GetRegistryKey(RegistryHive.LocalMachine, parentKey + "\\" + subkeyName, force32Bit))
+                        using (RegistryKey subkey = GetRegistryKey(hive, parentKey + "\\" + subkeyName, force32Bit))
                         {
                             if (subkey != null)
                             {
