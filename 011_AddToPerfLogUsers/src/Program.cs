@@ -119,13 +119,15 @@ namespace AddToPerfLogUsers
                             if (addThis == null || addThis == si.Value || addThis == acctName)
                             {
                                 string windowsPath = Environment.GetFolderPath(Environment.SpecialFolder.Windows);
-                                Process p = new Process();
-                                p.StartInfo.FileName = string.Format(@"{0}\system32\net.exe", windowsPath);
-                                p.StartInfo.Arguments = string.Format("localgroup \"Performance Log Users\" \"{0}\" /add", acctName.Replace("\"", string.Empty));
-                                p.StartInfo.CreateNoWindow = true;
-                                p.Start();
-                                p.WaitForExit();
-                                LogToFileAndETW(string.Format("AddToPerfLogUsers: adding : an=\"{0}\", exitcode={1}", acctName, p.ExitCode), etw, TraceEventLevel.Verbose);
+                                using (Process p = new Process())
+                                {
+                                    p.StartInfo.FileName = string.Format(@"{0}\system32\net.exe", windowsPath);
+                                    p.StartInfo.Arguments = string.Format("localgroup \"Performance Log Users\" \"{0}\" /add", acctName.Replace("\"", string.Empty));
+                                    p.StartInfo.CreateNoWindow = true;
+                                    p.Start();
+                                    p.WaitForExit();
+                                    LogToFileAndETW(string.Format("AddToPerfLogUsers: adding : an=\"{0}\", exitcode={1}", acctName, p.ExitCode), etw, TraceEventLevel.Verbose);
+                                }
                             }
                             else
                             {
