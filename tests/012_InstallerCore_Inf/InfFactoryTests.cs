@@ -53,6 +53,7 @@ public class InfFactoryTests
         [iTGL_w10.NTamd64.Services]
         AddService = igfx, 0x00000002, igfx_Service_Inst, igfx_EventLog_Inst
         DelService = igfxold, 0x00000004
+        DelService = igfxlegacy
 
         [iADLP_w10.NTamd64]
         CopyFiles = Igfx.Sys

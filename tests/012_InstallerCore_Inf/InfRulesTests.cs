@@ -60,7 +60,7 @@ public class InfRulesTests
             .DdInstallSections.OfType<DDInstallServicesSection>().Single();
 
         Assert.Equal("Video", services.AddServices.Single().ServiceInstallSection.LoadOrderGroup);
-        Assert.Equal("igfxold", Assert.Single(services.DelServices).ServiceName);
+        Assert.Equal(new[] { "igfxold", "igfxlegacy" }, services.DelServices.Select(s => s.ServiceName));
     }
 
     [Fact]

@@ -19,7 +19,7 @@ namespace Installer.Core.Models.InfFileApiModels.Directives
 
         public static Predicate<DirectiveBase> Condition =>
             dir => dir?.Key == Constants.DelServiceDirectiveKey &&
-                   dir?.Values?.Count > 1;
+                   dir?.Values?.Count > 0;
 
         /// <summary>
         /// The name of service to be removed.
