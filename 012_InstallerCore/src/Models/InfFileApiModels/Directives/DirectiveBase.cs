@@ -40,7 +40,7 @@ namespace Installer.Core.Models.InfFileApiModels.Directives
 
         public override int GetHashCode()
         {
-            return Tuple.Create(Key, Values, ValuesInString).GetHashCode();
+            return Tuple.Create(Key, ValuesInString).GetHashCode();
         }
     }
 }
