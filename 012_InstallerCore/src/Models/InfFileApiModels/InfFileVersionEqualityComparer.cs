@@ -42,6 +42,8 @@ public class InfFileVersionEqualityComparer : IComparer<IInfFile>, IEqualityComp
 
     private static int CompareVersion(Version? verX, Version? verY)
     {
+        if (verX is null && verY is null) return 0;
+
         // At least one version is null
         if (verX is null || verY is null)
         {
@@ -68,9 +70,6 @@ public class InfFileVersionEqualityComparer : IComparer<IInfFile>, IEqualityComp
 
     public int GetHashCode([DisallowNull] IInfFile obj)
     {
-        var dVer = obj.VersionSection?.DriverVer?.VersionDate.GetHashCode();
-        var verHash = obj.Version?.GetHashCode() ?? 0;
-
-        return unchecked(dVer.GetValueOrDefault() + verHash);
+        return obj.Version?.GetHashCode() ?? 0;
     }
 }
