@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Installer.Core.Models.Enums;
 using Installer.Core.Utilities.Logging;
 
@@ -15,9 +16,9 @@ public class GenericIdentifier(string identifier) : IIdentifier
         get
         {
             var plainValue = _identifier.Replace(Enumerator, string.Empty,
-                StringComparison.OrdinalIgnoreCase);
+                StringComparison.OrdinalIgnoreCase).TrimStart('\\');
 
-            if (int.TryParse(plainValue, out var val))
+            if (int.TryParse(plainValue, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var val))
             {
                 return val;
             }
