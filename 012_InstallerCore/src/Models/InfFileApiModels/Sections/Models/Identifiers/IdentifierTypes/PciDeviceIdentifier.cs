@@ -85,9 +85,10 @@ public class PciDeviceIdentifier : IIdentifier
 
     public string ConfigurationSpaceInterfaceCode => _splitIdentifier
             .FirstOrDefault(id => id.Contains(ConfigurationSpacePrefix, StringComparison.OrdinalIgnoreCase))?
-            .Replace(ConfigurationSpacePrefix, string.Empty, StringComparison.OrdinalIgnoreCase)
-            .Substring(ConfigurationSpaceInterfaceScope.Item1, ConfigurationSpaceInterfaceScope.Item2)
-        ?? string.Empty;
+            .Replace(ConfigurationSpacePrefix, string.Empty, StringComparison.OrdinalIgnoreCase) is string code
+        && code.Length >= ConfigurationSpaceInterfaceScope.Item1 + ConfigurationSpaceInterfaceScope.Item2
+            ? code.Substring(ConfigurationSpaceInterfaceScope.Item1, ConfigurationSpaceInterfaceScope.Item2)
+            : string.Empty;
 
     #endregion
     
