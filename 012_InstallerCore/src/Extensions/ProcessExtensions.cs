@@ -23,7 +23,13 @@ namespace Installer.Core.Extensions
 
                 var parent = Process.GetProcessById(parentId);
                 // A parent that ended may have left its id to a newer process.
-                return parent.StartTime <= process.StartTime ? parent : null;
+                if (parent.StartTime <= process.StartTime)
+                {
+                    return parent;
+                }
+
+                parent.Dispose();
+                return null;
             }
             catch (Exception)
             {

@@ -26,11 +26,12 @@ namespace Installer.Core.Services.AppStartupDefiner
                     if (consoleProcess != null)
                         return _startUpMode ??= ConvertToStartUpModeType(consoleProcess.ProcessName);
                     
-                    var parentProcess = currentProcess.Parent();
+                    using var parentProcess = currentProcess.Parent();
                     var parentProcessName = parentProcess?.ProcessName; 
                     if (IsBootstrapper(parentProcessName))
                     {
-                        var parentOfParentProcessName = parentProcess?.Parent()?.ProcessName;
+                        using var parentOfParentProcess = parentProcess?.Parent();
+                        var parentOfParentProcessName = parentOfParentProcess?.ProcessName;
                         _startUpMode =  parentOfParentProcessName == null
                             ? StartUpType.Undefined 
                             : ConvertToStartUpModeType(parentOfParentProcessName);
@@ -53,7 +54,8 @@ namespace Installer.Core.Services.AppStartupDefiner
 
         public bool IsBootstrapper()
         {
-            using var parentProcess = Process.GetCurrentProcess().Parent();
+            using var currentProcess = Process.GetCurrentProcess();
+            using var parentProcess = currentProcess.Parent();
             return IsBootstrapper(parentProcess?.ProcessName);
         }
 
@@ -63,8 +65,14 @@ namespace Installer.Core.Services.AppStartupDefiner
                 || currentProcess.ProcessName.ToLower().Contains(PowershellProcessName))
                 return currentProcess;
             
-            if (currentProcess.Parent() != null)
-                return FindConsoleProcessInTree(currentProcess.Parent()!);
+            var parentProcess = currentProcess.Parent();
+            if (parentProcess != null)
+            {
+                var consoleProcess = FindConsoleProcessInTree(parentProcess);
+                if (consoleProcess != parentProcess)
+                    parentProcess.Dispose();
+                return consoleProcess;
+            }
             
             return null;
         }
@@ -82,7 +90,10 @@ namespace Installer.Core.Services.AppStartupDefiner
             _ => StartUpType.Undefined
         };
         
-        private static bool IsBootstrapper(string processName) => 
-            processName?.Equals(Process.GetCurrentProcess().ProcessName) ?? false; 
+        private static bool IsBootstrapper(string processName)
+        {
+            using var currentProcess = Process.GetCurrentProcess();
+            return processName?.Equals(currentProcess.ProcessName) ?? false;
+        }
     }
 }
