@@ -102,7 +102,7 @@ public class AppXPackageCollector : IAppXPackageCollector
             using var process = new Process { StartInfo = psi };
 
             process.Start();
-            string output = Regex.Replace(process.StandardOutput.ReadToEnd(), @"\s+", string.Empty);
+            string output = Regex.Replace(process.StandardOutput.ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).FirstOrDefault() ?? string.Empty, @"\s+", string.Empty);
             return output;
         }
         catch (Exception ex)
