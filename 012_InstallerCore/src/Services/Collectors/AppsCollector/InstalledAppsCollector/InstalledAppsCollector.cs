@@ -13,7 +13,7 @@ public class InstalledAppsCollector : IInstalledAppsCollector
             var regularInstalledApps = EnumerateInstalledApps(Constants.UninstallAppRegKey);
             var win64InstalledApps = EnumerateInstalledApps(Constants.Win64UninstallAppRegKey);
 
-            return regularInstalledApps.Concat(win64InstalledApps);
+            return regularInstalledApps.Concat(win64InstalledApps).ToList();
         }
         catch (Exception ex)
         {
