@@ -41,7 +41,13 @@ namespace Installer.Core.Services.Collectors.MemoryDumpCollector
 
                 // Only the first process with that name is dumped. GetProcessesByName takes the
                 // name without the .exe extension.
-                Process? process = Process.GetProcessesByName(processName).FirstOrDefault();
+                Process[] processes = Process.GetProcessesByName(processName);
+                foreach (Process other in processes.Skip(1))
+                {
+                    other.Dispose();
+                }
+
+                using Process? process = processes.FirstOrDefault();
                 if (process == null)
                 {
                     Logger.Error($"Collecting memory dump file - FAILED. \"{processName}\" process does not exist.");
