@@ -26,7 +26,7 @@ namespace Installer.Core.Services.DeviceInfFileMatcher.InstallerInfSelector.Sele
 
         private static IEnumerable<IInfFile> SortInfFiles(IEnumerable<IInfFile> infFiles)
         {
-            return infFiles.OrderByDescending(inf => inf.Version).ThenByDescending(inf => Path.GetFileNameWithoutExtension(inf.InfFilePath)).Where(inf => inf != null).ToList();
+            return infFiles.Where(inf => inf != null).OrderByDescending(inf => inf.Version).ThenByDescending(inf => Path.GetFileNameWithoutExtension(inf.InfFilePath)).ToList();
         }
     }
 }
