@@ -47,9 +47,9 @@ public class DriverInfoSet
 				IntPtr buffer = default;
 				isDriverInfoListElementPresent = SetupDiGetDriverInfoDetail(deviceInfoSet.Handle, null, &driverInfoData,
 					null, 0, out var requiredSize);
-				SkipErrorIfInsufficientBuffer();
 				try
 				{
+					SkipErrorIfInsufficientBuffer();
 					buffer = Marshal.AllocHGlobal(requiredSize);
 					Marshal.StructureToPtr(detailData, buffer, false);
 					var buffPtr = (byte*)buffer.ToPointer();
@@ -61,6 +61,11 @@ public class DriverInfoSet
 					detailData = (SP_DRVINFO_DETAIL_DATA)Marshal.PtrToStructure(buffer, typeof(SP_DRVINFO_DETAIL_DATA))!;
 					var driverInfoDetailData = new DriverInfoDetailData(dd, detailData);
 					drivers.Add(driverInfoDetailData);
+				}
+				catch (Exception e)
+				{
+					Logger.Exception(e, "Something went wrong while reading driver details");
+					isDriverInfoListElementPresent = true;
 				}
 				finally
 				{
@@ -116,9 +121,9 @@ public class DriverInfoSet
 					isDriverInfoListElementPresent = SetupDiGetDriverInfoDetail(deviceInfo.DeviceInfoSet.Handle,
 						&deviceData,
 						&driverInfoData, null, 0, out var requiredSize);
-					SkipErrorIfInsufficientBuffer();
 					try
 					{
+						SkipErrorIfInsufficientBuffer();
 						buffer = Marshal.AllocHGlobal(requiredSize);
 						Marshal.StructureToPtr(driverInfoDetailData, buffer, false);
 						var buffPtr = (byte*)buffer.ToPointer();
@@ -132,6 +137,11 @@ public class DriverInfoSet
 							(SP_DRVINFO_DETAIL_DATA)Marshal.PtrToStructure(buffer, typeof(SP_DRVINFO_DETAIL_DATA))!;
 						var driver = new DriverInfoDetailData(dd, driverInfoDetailData);
 						drivers.Add(driver);
+					}
+					catch (Exception e)
+					{
+						Logger.Exception(e, "Something went wrong while reading driver details");
+						isDriverInfoListElementPresent = true;
 					}
 					finally
 					{
