@@ -32,6 +32,10 @@ public class InfFileFactory : IInfFileFactory
                     {
                         driverInfFiles.Add(infFile); 
                     }
+                    else
+                    {
+                        infFile?.InfFileInfoSet?.Dispose();
+                    }
                 }))
             .ConfigureAwait(false);
         
@@ -40,6 +44,7 @@ public class InfFileFactory : IInfFileFactory
 
     public async Task<IInfFile?> CreateInfFileAsync(string infFilePath)
     {
+        InfFileInfoSet? infInfoSet = null;
         try
         {
             if (!IsInfFile(infFilePath))
@@ -47,7 +52,7 @@ public class InfFileFactory : IInfFileFactory
                 throw new InvalidOperationException("The specified infFilePath is not valid INF file.");
             }
 
-            var infInfoSet = await Task
+            infInfoSet = await Task
                 .Run(() => new InfFileInfoSet(infFilePath))
                 .ConfigureAwait(false);
 
@@ -66,6 +71,7 @@ public class InfFileFactory : IInfFileFactory
         }
         catch (Exception ex)
         {
+            infInfoSet?.Dispose();
             Logger.Exception(ex,
                 $"Something went wrong while creating INF file using inf file path. InfFilePath =\"{infFilePath ?? "NULL"}\".");
         }
