@@ -24,6 +24,9 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers
                 {
                     _infHandle = SetupApi.OpenInfFile(InfFilePath);
 
+                    // Dispose took the object off the finalizer's list; the new handle needs it again.
+                    if (Disposed)
+                        GC.ReRegisterForFinalize(this);
                     Disposed = false;
                 }
 
@@ -48,7 +51,7 @@ namespace Installer.Core.Services.Readers.InfFilesReader.InfFileHelpers
 
         protected virtual void Dispose(bool disposing)
         {
-            if (disposing && !Disposed)
+            if (!Disposed)
             {
                 Disposed = true;
                 Release();
