@@ -17,7 +17,7 @@ public class DisplayInfFile : InfFileBase, IInfFile, IComparable<DisplayInfFile>
     {
         if (other == null)
         {
-            return -1;
+            return 1;
         }
 
         return DchInfFilePurpose.CompareTo(other.DchInfFilePurpose);
