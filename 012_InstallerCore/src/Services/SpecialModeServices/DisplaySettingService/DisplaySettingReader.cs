@@ -54,7 +54,7 @@ namespace Installer.Core.Services.SpecialModeServices.DisplaySettingService
                 var result = User32.SafeEnumDisplaySettings(null, -1, ref vDevMode);
 
                 // Built whether or not the call succeeded; on failure the fields hold whatever
-                // vDevMode contains, and only the log line shows the failure.
+                // vDevMode contains, and null is returned instead.
                 var toReturn = new DisplaySetting
                 {
                     Width = vDevMode.dmPelsWidth,
@@ -67,7 +67,7 @@ namespace Installer.Core.Services.SpecialModeServices.DisplaySettingService
                     ? "Setting current settings was successful."
                     : "Setting current settings was failed.");
 
-                return toReturn;
+                return result ? toReturn : null;
             }
             catch (Exception exception)
             {
