@@ -25,7 +25,7 @@ namespace Installer.Core.Services.SystemHelpers.BitlockerStatusChecker
                     {
                         // A volume whose lookup or method call throws is skipped by the empty
                         // catch, and the loop moves on to the next one.
-                        using var encryptableVolume = new ManagementObject("root\\cimv2\\Security\\MicrosoftVolumeEncryption", $"Win32_EncryptableVolume.DeviceID='{managementObject["DeviceID"]}'", null);
+                        using var encryptableVolume = new ManagementObject("root\\cimv2\\Security\\MicrosoftVolumeEncryption", $"Win32_EncryptableVolume.DeviceID='{managementObject["DeviceID"]?.ToString()?.Replace("\\", "\\\\")}'", null);
                         var result = encryptableVolume.InvokeMethod("GetProtectionStatus", null, null);
                         if(result?["ProtectionStatus"] == null) continue;
                         // A status number outside the enum does not end the search; the next
