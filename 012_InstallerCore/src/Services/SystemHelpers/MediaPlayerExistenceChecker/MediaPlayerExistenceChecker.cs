@@ -24,7 +24,7 @@ namespace Installer.Core.Services.SystemHelpers.MediaPlayerExistenceChecker
                 if (regKey != null)
                     foreach (var subKeyName in currentComponentIds)
                     {
-                        var subKey = regKey.OpenSubKey(subKeyName);
+                        using var subKey = regKey.OpenSubKey(subKeyName);
                         // A missing subkey or IsInstalled value counts as not installed. A value
                         // that is not an int makes the cast throw, and the catch then returns
                         // false without trying the remaining ids.
