@@ -14,8 +14,8 @@ namespace Installer.Core.Services.SystemHelpers.TestSigningChecker
         {
             try
             {
-                var systemStartOptions = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control")
-                    ?.GetValue("SystemStartOptions")?.ToString();
+                using var controlKey = Registry.LocalMachine.OpenSubKey(@"SYSTEM\CurrentControlSet\Control");
+                var systemStartOptions = controlKey?.GetValue("SystemStartOptions")?.ToString();
 
                 // A missing key or value, or a failed read, gives null, so callers can tell
                 // unknown apart from false.
