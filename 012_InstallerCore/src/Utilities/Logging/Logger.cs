@@ -164,7 +164,14 @@ namespace Installer.Core.Utilities.Logging
                                        $"\nError details: \"{e.Message}\"";
 
                 _consoleManager?.WriteLine(messageToConsole, true);
-                LogMessageToEventLog(messageToConsole,System.Diagnostics.EventLogEntryType.Error);
+                try
+                {
+                    LogMessageToEventLog(messageToConsole,System.Diagnostics.EventLogEntryType.Error);
+                }
+                catch (Exception)
+                {
+                    // The event log may be unavailable; the console output above remains.
+                }
             }
         }
 
