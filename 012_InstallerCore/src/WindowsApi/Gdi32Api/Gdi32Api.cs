@@ -666,7 +666,7 @@ namespace Installer.Core.WindowsApi.Gdi32Api
                         Marshal.PtrToStructure<GFX_ESCAPE_FWU_QUERY_ACTIVE_CTX_INFO_DATA>(tmpPtr);
 
                     // Get contextInfo
-                    var offset = Marshal.SizeOf(typeof(GFX_ESCAPE_FWU_QUERY_ACTIVE_CTX_INFO_DATA)) - 8;
+                    var offset = Marshal.SizeOf(typeof(GFX_ESCAPE_FWU_QUERY_ACTIVE_CTX_INFO_DATA)) - IntPtr.Size;
                     var structSize = Marshal.SizeOf(typeof(GFX_ESCAPE_FWU_ACTIVE_CTX_REC));
                     var p = tmpPtr;
                     p += offset;
@@ -755,10 +755,15 @@ namespace Installer.Core.WindowsApi.Gdi32Api
                         QueryAdapterInfoFromLuid(ref enumAdapters, ref pluidStruct, ref state.Devices);
                         var closeAdapter = new D3DKMT_CLOSEADAPTER
                         {
-                            hAdapter = enumAdapters.Adapters[i].hAdapter
+                            hAdapter = pluidStruct.hAdapter
                         };
                         D3DKMTCloseAdapter(ref closeAdapter);
                     }
+                    var closeEnumAdapter = new D3DKMT_CLOSEADAPTER
+                    {
+                        hAdapter = enumAdapters.Adapters[i].hAdapter
+                    };
+                    D3DKMTCloseAdapter(ref closeEnumAdapter);
                 }
 
                 return state;
@@ -910,11 +915,20 @@ namespace Installer.Core.WindowsApi.Gdi32Api
                     {
                         openAdapter = true;
                         pciData.is_open = true;
-                        pciData.hAdapter = enumAdapters.Adapters[i].hAdapter;
+                        pciData.hAdapter = pluidStruct.hAdapter;
                         pState.Devices[index] = pciData;
                         break;
                     }
                 }
+            }
+
+            for (uint i = 0; i < enumAdapters.NumAdapters; i++)
+            {
+                var closeAdapter = new D3DKMT_CLOSEADAPTER
+                {
+                    hAdapter = enumAdapters.Adapters[i].hAdapter
+                };
+                D3DKMTCloseAdapter(ref closeAdapter);
             }
 
             if (!openAdapter)
@@ -1041,7 +1055,7 @@ namespace Installer.Core.WindowsApi.Gdi32Api
             {
                 int rawSize = Marshal.SizeOf(typeof(T));
                 buffer = Marshal.AllocHGlobal(rawSize);
-                Marshal.StructureToPtr(item!, buffer, true);
+                Marshal.StructureToPtr(item!, buffer, false);
                 var returnBytes = new byte[rawSize];
                 Marshal.Copy(buffer, returnBytes, 0, rawSize);
                 Marshal.FreeHGlobal(buffer);
@@ -1065,7 +1079,7 @@ namespace Installer.Core.WindowsApi.Gdi32Api
             try
             {
                 buffer = Marshal.AllocHGlobal(rawSize);
-                Marshal.StructureToPtr(item!, buffer, true);
+                Marshal.StructureToPtr(item!, buffer, false);
                 var returnBytes = new byte[rawSize];
                 Marshal.Copy(buffer, returnBytes, 0, rawSize);
                 Marshal.FreeHGlobal(buffer);
