@@ -24,7 +24,7 @@ namespace AnalyzerTask
                     strftime('%Y-%m-%d %H:%M:%S',e.interval_start_local) as interval_start_local,
                     strftime('%Y-%m-%d %H:%M:%S',e.interval_end_local) as interval_end_local, 
 					a.measurement_time as ts,b.private_data as private_data,
-					max( case when b.input_description = 'ACPI-BATTERY:::CHEMISTRY::' then b.value else 'NA' end ) as chemistry,
+					coalesce( max( case when b.input_description = 'ACPI-BATTERY:::CHEMISTRY::' then b.value end ), 'NA' ) as chemistry,
                     max( case when a.input_description = 'ACPI-BATTERY:::THEORETICAL_CAPACITY:mWh:' then a.value else 0 end ) as designed_capacity,
                     max( case when a.input_description = 'ACPI-BATTERY:::FULL_CHARGE_CAPACITY:mWh:' then a.value else 0 end ) as full_charge_capacity,
                     max( case when c.input_description = 'ACPI-BATTERY:::BATTERY_COUNT::' then c.value else 0 end ) as battery_count 
@@ -172,7 +172,7 @@ namespace AnalyzerTask
                                                 	case
                                                 		when interval_sec is null then 'Missing open/close utc timestamp'
                                                 		when interval_sec < 0 then 'Invalid time stamps. close_time_utc < open_time_utc'
-                                                		when interval_sec < 180 then 'Session less than three minutes long.'
+                                                		when interval_sec <= 180 then 'Session less than three minutes long.'
                                                 	end as reason
                                                 from
                                                 (

@@ -47,6 +47,24 @@ namespace BatteryAnalyzerTask.Tests
         }
 
         [Fact]
+        public void Static_ChemistryIsKeptBesideOtherBatteryStrings()
+        {
+            using (var folder = new TempFolder())
+            {
+                using (var builder = Session(folder))
+                {
+                    builder.AddBatteryInfo(1, Local.AddMinutes(5), "LION", 50000, 45000, 1)
+                        .AddString(1, CollectorDbBuilder.BatteryLibrary, "ACPI-BATTERY:::MANUFACTURER::", Local.AddMinutes(5), "Maker", "0");
+                }
+                var options = TaskRunner.Options(folder.File("collector.db"), folder.File("data"), Guid);
+
+                TaskRunner.Execute(new StaticBatteryAnalyzerTask(null), options);
+
+                Assert.Equal("LION", Assert.Single(TaskRunner.ReadReport(folder.File("data"), "V8BATTINFO"))[7]);
+            }
+        }
+
+        [Fact]
         public void Dynamic_PowerEventsInOrderWithDurations()
         {
             using (var folder = new TempFolder())
