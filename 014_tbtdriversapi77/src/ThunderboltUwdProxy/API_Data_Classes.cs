@@ -84,7 +84,7 @@ namespace ThunderboltUwdProxy
         public bool Equals(RouteString other)
         {
             // An invalid route string equals nothing.
-            if (!Valid) return false;
+            if (!Valid || !other.Valid) return false;
 
             if (this.m_route.Length != other.m_route.Length) return false;
 
@@ -132,7 +132,7 @@ namespace ThunderboltUwdProxy
                     count++;
                     if (count % 4 == 0) uuid += ":";
                 }
-                uuid += this.m_uniqueId[lastIndex].ToString("X");
+                uuid += this.m_uniqueId[lastIndex].ToString("X2");
                 return uuid;
             }
             else return "Invalid";
