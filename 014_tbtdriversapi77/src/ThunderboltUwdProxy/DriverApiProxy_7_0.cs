@@ -488,6 +488,11 @@ namespace ThunderboltUwdProxy
                 {
                     if (endPointNode.routeString.Equals(routeString))
                     {
+                        if (endPointNode.nvmVersion.Value == null)
+                        {
+                            return null;
+                        }
+
                         return NvmVersionStringToNvmVersion(endPointNode.nvmVersion.Value);
                     }
                 }
