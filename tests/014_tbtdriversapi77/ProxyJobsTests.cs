@@ -288,6 +288,29 @@ namespace ThunderboltUwdProxy.Tests
         }
 
         [Fact]
+        public async Task MultiApplicationDispatcher_StartedAgainWhileRunning_KeepsItsQueue()
+        {
+            ThunderboltDriverProxy proxy = Open(9, out StandInController controller);
+            MultiApplicationDriverEventsDispatcher dispatcher = new MultiApplicationDriverEventsDispatcher(proxy);
+
+            Task<bool> run = Task.Run(dispatcher.ThreadProc);
+            Assert.True(SpinWait.SpinUntil(() => controller.OpenEventQueues == 1, 5000));
+            Thread.Sleep(100);
+
+            Assert.Throws<MutliApplicationDriverEventsException>(() => dispatcher.ThreadProc());
+            Assert.Equal(1, controller.OpenEventQueues);
+            Assert.True(dispatcher.StopThreadProc(5000));
+            Assert.True(await run.WaitAsync(TimeSpan.FromSeconds(5)));
+        }
+
+        [Fact]
+        public void RouteStringAndUniqueId_CompareAndPrintByValue()
+        {
+            Assert.False(Dock.Equals(new RouteString()));
+            Assert.Equal("01020304:05", new UniqueId { Value = new byte[] { 1, 2, 3, 4, 5 } }.ToString());
+        }
+
+        [Fact]
         public void Rtd3PowerResource_From72()
         {
             ulong id = 0;

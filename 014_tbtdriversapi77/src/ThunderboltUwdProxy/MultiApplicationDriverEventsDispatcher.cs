@@ -74,14 +74,14 @@ namespace ThunderboltUwdProxy
                 throw new MutliApplicationDriverEventsException(MutliApplicationDriverEventsException.EventCode.UNINITIALIZED_PROXY);
             }
 
-            if (!m_proxy.ConnectMultiApplicationEvent(ref m_uniqueId))
-            {
-                throw new MutliApplicationDriverEventsException(MutliApplicationDriverEventsException.EventCode.FAILED_TO_CONNECT_TO_QUEUE);
-            }
-
             if (m_running)
             {
                 throw new MutliApplicationDriverEventsException(MutliApplicationDriverEventsException.EventCode.THREAD_PROC_ALREADY_RUNNING);
+            }
+
+            if (!m_proxy.ConnectMultiApplicationEvent(ref m_uniqueId))
+            {
+                throw new MutliApplicationDriverEventsException(MutliApplicationDriverEventsException.EventCode.FAILED_TO_CONNECT_TO_QUEUE);
             }
 
             m_running = true;
@@ -97,6 +97,7 @@ namespace ThunderboltUwdProxy
 
                     if (m_running)
                     {
+                        m_running = false;
                         throw new MutliApplicationDriverEventsException(MutliApplicationDriverEventsException.EventCode.GOT_EMPTY_EVENT_FROM_DRIVER);
                     }
                 }
@@ -110,6 +111,7 @@ namespace ThunderboltUwdProxy
                 {
                     case DriverMultiApplicationEventId.DriverAboutToRemove:
                         OnDriverAboutToRemove?.Invoke(this, new EventArgs());
+                        m_running = false;
                         m_threadProcDoneEvent.Set();
                         return false;
                     case DriverMultiApplicationEventId.DeviceConnected:
