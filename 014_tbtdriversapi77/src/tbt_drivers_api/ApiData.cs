@@ -61,6 +61,15 @@ namespace tbt_drivers_api
             m_outputBufferSize = initialOutputBufferSize;
         }
 
+        ~DeserializableIoctl()
+        {
+            if (m_rawInputBuffer != IntPtr.Zero)
+            {
+                Marshal.FreeHGlobal(m_rawInputBuffer);
+                m_rawInputBuffer = IntPtr.Zero;
+            }
+        }
+
         /// <summary>
         /// Sends a ioctl to the driver and returns the serialized data using data.
         /// </summary>
@@ -158,6 +167,7 @@ namespace tbt_drivers_api
                     if (m_rawInputBuffer != IntPtr.Zero)
                     {
                         Marshal.FreeHGlobal(m_rawInputBuffer);
+                        m_rawInputBuffer = IntPtr.Zero;
                     }
                     m_rawInputBuffer = Marshal.AllocHGlobal(m_inputBufferSize);
                     Marshal.Copy(buffer, 0, m_rawInputBuffer, (int)outputStream.GetLength());

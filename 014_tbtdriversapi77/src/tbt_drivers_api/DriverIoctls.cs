@@ -124,7 +124,10 @@ namespace tbt_drivers_api
                 return false;
             }
 
-            return m_device.IoControl(m_code, m_rawInputBuffer, (uint)m_inputBufferSize, IntPtr.Zero, 0);
+            bool sent = m_device.IoControl(m_code, m_rawInputBuffer, (uint)m_inputBufferSize, IntPtr.Zero, 0);
+            // The finalizer frees the input buffer, so this object must live until the call returns.
+            GC.KeepAlive(this);
+            return sent;
         }
     }
 }
