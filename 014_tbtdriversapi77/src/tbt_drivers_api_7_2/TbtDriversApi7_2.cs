@@ -37,10 +37,15 @@ namespace tbt_drivers_api_7_2
         {
             Int32 len = Marshal.SizeOf(typeof(T));
             IntPtr i = Marshal.AllocHGlobal(len);
-            Marshal.Copy(arr, 0, i, len);
-            T obj = (T)Marshal.PtrToStructure(i, typeof(T));
-            Marshal.FreeHGlobal(i);
-            return obj;
+            try
+            {
+                Marshal.Copy(arr, 0, i, len);
+                return (T)Marshal.PtrToStructure(i, typeof(T));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(i);
+            }
         }
 
         // Convert Structure to byte[]
@@ -52,7 +57,7 @@ namespace tbt_drivers_api_7_2
 
             IntPtr ptr = Marshal.AllocHGlobal(len);
 
-            Marshal.StructureToPtr(obj, ptr, true);
+            Marshal.StructureToPtr(obj, ptr, false);
 
             Marshal.Copy(ptr, arr, 0, len);
 
@@ -429,6 +434,7 @@ namespace tbt_drivers_api_7_2
             m_topologyInfo = null;
             m_endPointInfo = null;
             m_interDomainConnectionInfo = null;
+            m_firmwareUpdateCompleteInfo = null;
             uint event_type = 0;
             bool result = inputStream.Read(ref event_type);
             m_event = (Event)event_type;
