@@ -39,16 +39,19 @@ namespace tbt_drivers_api_7_3
       // Allocate memory for the unmanaged array
       IntPtr ptr = Marshal.AllocHGlobal(structSize);
 
-      // Copy the byte array to the unmanaged memory
-      Marshal.Copy(arr, 0, ptr, structSize);
+      try
+      {
+        // Copy the byte array to the unmanaged memory
+        Marshal.Copy(arr, 0, ptr, structSize);
 
-      // Convert the unmanaged memory to a structure
-      T structure = Marshal.PtrToStructure<T>(ptr);
-
-      // Free the unmanaged memory
-      Marshal.FreeHGlobal(ptr);
-
-      return structure;
+        // Convert the unmanaged memory to a structure
+        return Marshal.PtrToStructure<T>(ptr);
+      }
+      finally
+      {
+        // Free the unmanaged memory
+        Marshal.FreeHGlobal(ptr);
+      }
     }
 
     /// <summary>Structure to a byte array, the allocated byte array is structure size</summary>
@@ -59,7 +62,7 @@ namespace tbt_drivers_api_7_3
       byte[] dataBytes = new byte[structSize];
 
       IntPtr structPtr = Marshal.AllocHGlobal(structSize);
-      Marshal.StructureToPtr(obj, structPtr, true);
+      Marshal.StructureToPtr(obj, structPtr, false);
       Marshal.Copy(structPtr, dataBytes, 0, structSize);
       Marshal.FreeHGlobal(structPtr);
 
