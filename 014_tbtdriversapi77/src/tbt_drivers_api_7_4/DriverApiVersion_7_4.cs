@@ -29,12 +29,17 @@ namespace tbt_drivers_api_7_4
             int size = Marshal.SizeOf<T>();
 
             IntPtr ptr = Marshal.AllocHGlobal(size);
-            Marshal.Copy(arr, 0, ptr, size);
+            try
+            {
+                Marshal.Copy(arr, 0, ptr, size);
 
-            T obj = Marshal.PtrToStructure<T>(ptr);
-            // Release the unmanaged memory.
-            Marshal.FreeHGlobal(ptr);
-            return obj;
+                return Marshal.PtrToStructure<T>(ptr);
+            }
+            finally
+            {
+                // Release the unmanaged memory.
+                Marshal.FreeHGlobal(ptr);
+            }
         }
 
         public static byte[] StructureToByteArray<T>(T obj)
@@ -45,7 +50,7 @@ namespace tbt_drivers_api_7_4
             IntPtr ptr = Marshal.AllocHGlobal(size);
 
             // Copy the struct to unmanaged memory.
-            Marshal.StructureToPtr(obj, ptr, true);
+            Marshal.StructureToPtr(obj, ptr, false);
             Marshal.Copy(ptr, arr, 0, size);
 
             // Release the unmanaged memory.
