@@ -30,12 +30,17 @@ namespace tbt_drivers_api_7_5
             int size = Marshal.SizeOf(typeof(T));
             IntPtr i = Marshal.AllocHGlobal(size);
 
-            Marshal.Copy(arr, 0, i, size);
-            T str = (T)Marshal.PtrToStructure(i, typeof(T));
+            try
+            {
+                Marshal.Copy(arr, 0, i, size);
+                T str = (T)Marshal.PtrToStructure(i, typeof(T));
 
-            Marshal.FreeHGlobal(i);
-
-            return str;
+                return str;
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(i);
+            }
         }
 
         public static byte[] StructureToByteArray<T>(T obj)
@@ -44,7 +49,7 @@ namespace tbt_drivers_api_7_5
             byte[] arr = new byte[size];
 
             IntPtr i = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(obj, i, true);
+            Marshal.StructureToPtr(obj, i, false);
             Marshal.Copy(i, arr, 0, size);
             Marshal.FreeHGlobal(i);
 
@@ -495,6 +500,7 @@ namespace tbt_drivers_api_7_5
             m_topologyInfo = null;
             m_endPointInfo = null;
             m_interDomainConnectionInfo = null;
+            m_firmwareUpdateCompleteInfo = null;
 
             event_ = 0;
             result = inputStream.Read(ref event_);
