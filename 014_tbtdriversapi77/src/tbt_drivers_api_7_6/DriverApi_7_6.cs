@@ -28,11 +28,15 @@ namespace tbt_drivers_api_7_6
         {
             int size = Marshal.SizeOf<T>();
             IntPtr ptrAlloc = Marshal.AllocHGlobal(size);
-            Marshal.Copy(arr, 0, ptrAlloc, size);
-            T obj = Marshal.PtrToStructure<T>(ptrAlloc);
-            Marshal.FreeHGlobal(ptrAlloc);
-
-            return obj;
+            try
+            {
+                Marshal.Copy(arr, 0, ptrAlloc, size);
+                return Marshal.PtrToStructure<T>(ptrAlloc);
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptrAlloc);
+            }
         }
 
         public static byte[] StructureToByteArray<T>(T obj)
@@ -41,7 +45,7 @@ namespace tbt_drivers_api_7_6
             byte[] arr = new byte[size];
 
             IntPtr ptrAlloc = Marshal.AllocHGlobal(size);
-            Marshal.StructureToPtr(obj, ptrAlloc, true);
+            Marshal.StructureToPtr(obj, ptrAlloc, false);
             Marshal.Copy(ptrAlloc, arr, 0, size);
             Marshal.FreeHGlobal(ptrAlloc);
 
@@ -479,6 +483,7 @@ namespace tbt_drivers_api_7_6
             m_topologyInfo                 = null;
             m_endPointInfo                 = null;
             m_interDomainConnectionInfo    = null;
+            m_firmwareUpdateCompleteInfo   = null;
 
             uint eventType                 = 0;
             bool success                   = inputStream.Read(ref eventType);
