@@ -212,7 +212,7 @@ namespace WifiAnalyzer
                 // The source is IDC_DATABASE.db_meta_data, not the local copy. Any session there
                 // that is missing from valid_session_ids ends up in this table. The case
                 // expression checks a missing UTC stamp first, then a negative span, then a span
-                // under 180 seconds. The first match sets the reason.
+                // of 180 seconds or less. The first match sets the reason.
                 string qry_insert_into_invalid_session = @"insert into invalid_session_ids
                                                     SELECT
                                                 	a.analysis_open_time_utc,
@@ -226,7 +226,7 @@ namespace WifiAnalyzer
                                                 	case
                                                 		when interval_sec is null then 'Missing open/close utc timestamp'
                                                 		when interval_sec < 0 then 'Invalid time stamps. close_time_utc < open_time_utc'
-                                                		when interval_sec < 180 then 'Session less than three minutes long.'
+                                                		when interval_sec <= 180 then 'Session less than three minutes long.'
                                                 	end as reason
                                                 from
                                                 (
@@ -716,7 +716,7 @@ namespace WifiAnalyzer
 									strftime('%Y-%m-%d %H:%M:%S',interval_end_local) as interval_end_local, 
 									strftime('%Y-%m-%d %H:%M:%f',ts) as ts,
 									wifi_state,
-									ap_id||'@'||(select count(distinct full_ap_id) from wifi_ap_summary t2 where t2.ts <= t1.ts and cast(t2.ts as date)=cast(t1.ts as date) and t2.ap_id=t1.ap_id) as ap_id,
+									ap_id||'@'||(select count(distinct full_ap_id) from wifi_ap_summary t2 where t2.ts <= t1.ts and date(t2.ts)=date(t1.ts) and t2.ap_id=t1.ap_id) as ap_id,
 									security, 
 									link_speed, 
 									cypher_algorithm, 
