@@ -116,7 +116,7 @@ namespace TextExtractorAnalyzerTask
                                         {
 
                                             filteredLines.Add(fileLine);
-
+                                            break;
                                         }
 
                                     }

@@ -55,7 +55,7 @@ namespace TextExtractorAnalyzerTask.Tests
                 string data = Run(folder, new singleFileExtractorConfig
                 {
                     searchPath = source, fileName = "*.log", outputType = "partial", fileIdentifier = "app_errors",
-                    outputFiltering = new[] { "ERROR" },
+                    outputFiltering = new[] { "ERROR", "failed" },
                     outputBlacklist = new[] { new[] { "(?<=/home/)[^/]+", "<user>" } }
                 });
 
