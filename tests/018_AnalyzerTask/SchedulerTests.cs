@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using AnalyzerTestSupport;
 using Intel.SUR.Common;
 using Xunit;
@@ -93,6 +95,43 @@ namespace AnalyzerTask.Tests
 
             Assert.NotEqual(0, first.EndTicks);
             Assert.True(second.StartTicks >= first.EndTicks, "the dependent task started before its dependency ended");
+        }
+
+        /// <summary>Busy for the given time without waiting, so an interrupt cannot stop it.</summary>
+        public class BusyTask : TimedTask
+        {
+            private readonly int _busyMs;
+
+            public BusyTask(string id, int busyMs) : base(id, 0)
+            {
+                _busyMs = busyMs;
+            }
+
+            public override void Execute(AnalyzerTaskExecutionOptions options)
+            {
+                StartTicks = Stopwatch.GetTimestamp();
+                while (Stopwatch.GetElapsedTime(StartTicks).TotalMilliseconds < _busyMs)
+                {
+                }
+                EndTicks = Stopwatch.GetTimestamp();
+            }
+        }
+
+        [Fact]
+        public void TaskPastItsTimeout_IsCanceled_AndItsDependentDoesNotRun()
+        {
+            PolicyManager.Instance.Policy = new PolicyContent { ATLDegreeOfParallelism = "all", ATLExecutionTimeoutInMS = 200 };
+            var busy = new BusyTask("Busy", 1000);
+            var dependent = new TimedTask("Dependent", 0, "Busy");
+            _scheduler.RegisterTask(busy);
+            _scheduler.RegisterTask(dependent);
+
+            _scheduler.ScheduleTasks(new AnalyzerTaskExecutionOptions { Logger = _scheduler.Logger, SystemGuid = "G" });
+            _scheduler.WaitAllTasks(10000);
+            Assert.True(SpinWait.SpinUntil(() => busy.EndTicks != 0, 5000));
+
+            Assert.Equal(TaskStatus.Canceled, _scheduler.GetTaskExecutions().Single(e => e.Id == "Busy").TaskExecution.Status);
+            Assert.Equal(0, dependent.StartTicks);
         }
 
         [Fact]

@@ -3,9 +3,9 @@
  * to its own cancellation source, and StartTaskEx starts it. DoExecute waits for the Tasks of all
  * dependencies, found by id through AnalyzerTaskScheduler.Instance. It then runs Execute on a
  * dedicated thread whose priority comes from policy. That thread takes a slot from a Semaphore
- * shared by all executions and always gives it back, which caps how many tasks run at once. The
- * calling thread waits up to the policy timeout, and a failed run cancels the token so the Task
- * ends canceled.
+ * shared by all executions and always gives back a slot it took, which caps how many tasks run at
+ * once. The calling thread waits up to the policy timeout, and a failed or timed-out run cancels the
+ * token so the Task ends canceled.
  */
 using System;
 using System.Collections.Generic;
@@ -261,11 +261,13 @@ namespace AnalyzerTask
                         CultureOps.SwitchToInvariantCulture();
                         Stopwatch atlRunTime = null;
                         bool atlRunFailed = false;
+                        bool slotTaken = false;
                         try
                         {
                             // The slot is taken on the worker thread, so time spent waiting for it
                             // counts against the Join timeout below.
                             WaitForATLWorkerThreadPool();
+                            slotTaken = true;
 
                             _logger.Log(SvcLogger.LogLevel.Debug, "ATL worker thread ready to start.  Task ID: " + _analyzerTask.Id);
 
@@ -311,7 +313,10 @@ namespace AnalyzerTask
                                 _logger.Log(SvcLogger.LogLevel.Debug, "Analyzer task execution completed. TaskId: " + Id + ". Duration: unknown");
                             }
                             // Inside finally so the slot is returned even when Execute throws.
-                            ReleaseATLWorkerThreadPool();
+                            if (slotTaken)
+                            {
+                                ReleaseATLWorkerThreadPool();
+                            }
                             CultureOps.SwitchToLocalCulture();
                         }
                     });
@@ -324,8 +329,10 @@ namespace AnalyzerTask
                         _logger.Log(SvcLogger.LogLevel.Warning, "ATL timed out. Aborting  " + _analyzerTask.Id);
                         // Interrupt takes effect only when the worker is blocked in a wait, sleep
                         // or join. It then raises ThreadInterruptedException there, and the
-                        // worker's general catch treats that as a failed run.
+                        // worker's general catch treats that as a failed run. Either way the
+                        // timed-out run is canceled here.
                         atlWorkerThread.Interrupt();
+                        TryCancelTaskExecution(cancelTokenSource);
                     }
                     CultureOps.SwitchToLocalCulture();
                     ThrowIfCanceled(cancelTokenSource);
@@ -358,6 +365,7 @@ namespace AnalyzerTask
             catch (Exception e)
             {
                 _logger.Log(SvcLogger.LogLevel.Error, "WaitForATLWorkerThreadPool failed. Details: " + e.ToString());
+                throw;
             }
         }
 
