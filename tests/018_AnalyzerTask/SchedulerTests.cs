@@ -143,6 +143,18 @@ namespace AnalyzerTask.Tests
             Assert.Contains("Missing", Log());
         }
 
+        [Fact]
+        public void VerifySchedule_IsFalseForACycleWhoseTasksHaveTwoDependents()
+        {
+            _scheduler.RegisterTask(new TimedTask("First", 0, "Second"));
+            _scheduler.RegisterTask(new TimedTask("Second", 0, "First"));
+            _scheduler.RegisterTask(new TimedTask("OnFirst", 0, "First"));
+            _scheduler.RegisterTask(new TimedTask("OnSecond", 0, "Second"));
+
+            Assert.False(_scheduler.VerifySchedule());
+            Assert.Contains("Cycle has been detected", Log());
+        }
+
         [Theory]
         [InlineData(@"C:\tasks\Some.dll", true, "Invalid path configuration")]
         [InlineData(@"${SUR_BIN}\..\Some.dll", true, "Invalid path configuration")]

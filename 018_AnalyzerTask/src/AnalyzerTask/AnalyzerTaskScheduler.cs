@@ -554,8 +554,12 @@ namespace AnalyzerTask
         {
             try
             {
-                var tasks = _taskExecutions.Values.Select(t => t.TaskExecution);
-                Task.WaitAll(tasks.ToArray());
+                Task[] tasks;
+                lock (_lock)
+                {
+                    tasks = _taskExecutions.Values.Select(t => t.TaskExecution).ToArray();
+                }
+                Task.WaitAll(tasks, millisecondstimeout);
             }
             catch (Exception e)
             {
@@ -623,10 +627,9 @@ namespace AnalyzerTask
             lock (_lock)
             {
                 if (null == _tasks) return;
-                var leafTasks = GetLeafTasks();
-                foreach (var leaf in leafTasks)
+                foreach (var task in _tasks.Values.ToList())
                 {
-                    ThrowIfThereIsCycle(leaf, new HashSet<string>());
+                    ThrowIfThereIsCycle(task, new HashSet<string>());
                 }
             }
         }
