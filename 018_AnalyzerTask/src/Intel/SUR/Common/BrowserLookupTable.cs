@@ -1,7 +1,7 @@
 /*
  * Builds and checks a lookup database that maps URLs to a parent and sub category.
  * CreateLookupTableDb extracts lookup.txt from lookup.zip in the data folder and loads every line
- * into a fresh browser_lookup.sqldb with a single INSERT. It then indexes the table and always
+ * of three fields into a fresh browser_lookup.sqldb with a single INSERT. It then indexes the table and always
  * deletes the extracted text file. Zip and db hashes are checked against values under a registry
  * key in the 64-bit view of HKLM. SetLookupDbHashRegistry stores the db hash there, so
  * VerifyLookupDbHash only passes after it has run on the current db.
@@ -128,6 +128,11 @@ namespace Intel.SUR.Common
 						// 'it''s'. Values are positional, so each line needs three tokens in
 						// column order.
 						string[] token = line.Split(new char[] { delimiter });
+						// Lines without exactly three fields are skipped.
+						if (token.Length != 3)
+						{
+							continue;
+						}
 						StringBuilder entry = new StringBuilder();
 						entry.Append("(");
 						foreach (string t in token)
