@@ -190,8 +190,8 @@ namespace ObviRix
                     GetConfigValues(options);
                     int maxEventFiveCount = 0;
                     int maxEventFourCount = 0;
-                    maxEventFiveCount = solletixConfig.SOLLETIXEventsCap.Where(d => d["EventId"] == 5).Select(d => d["MaxEventCount"]).FirstOrDefault();
-                    maxEventFourCount = solletixConfig.SOLLETIXEventsCap.Where(d => d["EventId"] == 4).Select(d => d["MaxEventCount"]).FirstOrDefault();
+                    maxEventFiveCount = solletixConfig.SOLLETIXEventsCap.Where(d => d["EventId"] == 5).Select(d => d["MaxEventCount"]).DefaultIfEmpty(DefaultMaxEventsCap.Where(d => d["EventId"] == 5).Select(d => d["MaxEventCount"]).First()).First();
+                    maxEventFourCount = solletixConfig.SOLLETIXEventsCap.Where(d => d["EventId"] == 4).Select(d => d["MaxEventCount"]).DefaultIfEmpty(DefaultMaxEventsCap.Where(d => d["EventId"] == 4).Select(d => d["MaxEventCount"]).First()).First();
 
                     Guid solletixProviderId = new Guid(SolletixGuid);
                     int[] solletixFilterEventIdList = new int[] { 1, 2, 4, 5 };
@@ -284,12 +284,14 @@ namespace ObviRix
                                     {
                                         event5MaxViolation = true;
                                         options.Logger.Log(Intel.SUR.Common.SvcLogger.LogLevel.info, string.Format("SOLLETIX Event Id {0} threshold reached...", 5));
+                                        eventInstanceSolletix.Dispose();
                                         break;
                                     }
                                     if (event4cnt > maxEventFourCount)
                                     {
                                         event4MaxViolation = true;
                                         options.Logger.Log(Intel.SUR.Common.SvcLogger.LogLevel.info, string.Format("SOLLETIX Event Id {0} threshold reached...", 4));
+                                        eventInstanceSolletix.Dispose();
                                         break;
                                     }
 
@@ -318,6 +320,7 @@ namespace ObviRix
                                             }
                                         }
                                     }
+                                    eventInstanceSolletix.Dispose();
                                     eventInstanceSolletix = (EventLogRecord)eventLogReaderSolletix.ReadEvent();
                                 }
                             }
