@@ -158,12 +158,11 @@ namespace CapiEtlAnalyzer
                     return _retValIncorrectVersion;
                 }
                 Array.Copy (bytearray, (int)Constants.ApiNameOffset, apiname, 0, (int)Constants.ApiNameSize);
-                ApiName = Encoding.UTF8.GetString(apiname);
+                ApiName = Encoding.UTF8.GetString(apiname).TrimEnd('\0');
                 if (String.IsNullOrWhiteSpace(ApiName))
                 {
                     return _retValInvalidEvent;
                 }
-                ApiName = ApiName.TrimEnd('\0');
                 paramcount = bytearray [(int)Constants.ParamCountOffset];
                 retval = BitConverter.ToInt32 (bytearray, (int)Constants.RetvalOffset);
                 _currentApiInstance += 1;
@@ -403,6 +402,7 @@ namespace CapiEtlAnalyzer
                                         }
                                     }
                                 }
+                                logRecord.Dispose();
                                 logRecord = (EventLogRecord)reader.ReadEvent();
                             }
                         }
