@@ -168,7 +168,7 @@ namespace HeartBeatAnalyzer
                                             "" + "                                                	case\n" +
                                             "" + "                                                		when interval_sec is null then 'Missing open/close utc timestamp'\n" +
                                             "" + "                                                		when interval_sec < 0 then 'Invalid time stamps. close_time_utc < open_time_utc'\n" +
-                                            "" + "                                                		when interval_sec < 180 then 'Session less than three minutes long.'\n" +
+                                            "" + "                                                		when interval_sec <= 180 then 'Session less than three minutes long.'\n" +
                                             "" + "                                                	end as reason\n" +
                                             "" + "                                                from\n" +
                                             "" + "                                                (\n" +
