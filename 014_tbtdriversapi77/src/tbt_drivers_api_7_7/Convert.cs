@@ -10,13 +10,16 @@ namespace tbt_drivers_api_7_7
             int size = Marshal.SizeOf(typeof(T));
             IntPtr ptr = Marshal.AllocHGlobal(size);
 
-            Marshal.Copy(arr, 0, ptr, size);
+            try
+            {
+                Marshal.Copy(arr, 0, ptr, size);
 
-            T obj = (T)Marshal.PtrToStructure(ptr, typeof(T));
-
-            Marshal.FreeHGlobal(ptr);
-
-            return obj;
+                return (T)Marshal.PtrToStructure(ptr, typeof(T));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(ptr);
+            }
         }
 
         public static byte[] StructureToByteArray<T>(T obj)
