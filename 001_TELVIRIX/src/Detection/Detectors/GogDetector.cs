@@ -23,7 +23,7 @@ internal class GogDetector : BaseDetector
 			return null;
 		}
 		Logger.Verbose("Checking entry " + gogDetectorArgs.ProductId);
-		RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey("SOFTWARE\\WOW6432Node\\GOG.com\\Games\\" + gogDetectorArgs.ProductId);
+		using RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Default).OpenSubKey("SOFTWARE\\WOW6432Node\\GOG.com\\Games\\" + gogDetectorArgs.ProductId);
 		if (registryKey == null)
 		{
 			return null;
