@@ -51,45 +51,44 @@ internal class EAAppDetector : BaseDetector
 			Logger.Warning("EA App cache directory doesn't exist (" + _eaPath + ")");
 			return null;
 		}
-		string text = _eaPath + System.IO.Path.DirectorySeparatorChar + AlphanumericRegex.Replace(eAAppDetectorArgs.AppName, "");
-		Logger.Verbose("Looking for EA App application cache directory (" + text + ")");
-		if (!System.IO.Directory.Exists(text))
+		string appCacheDirectory = _eaPath + System.IO.Path.DirectorySeparatorChar + AlphanumericRegex.Replace(eAAppDetectorArgs.AppName, "");
+		Logger.Verbose("Looking for EA App application cache directory (" + appCacheDirectory + ")");
+		if (!System.IO.Directory.Exists(appCacheDirectory))
 		{
 			Logger.Warning("EA App application cache doesn't exist");
 			return null;
 		}
-		string[] files = System.IO.Directory.GetFiles(text, "*.mfst", System.IO.SearchOption.TopDirectoryOnly);
+		string[] files = System.IO.Directory.GetFiles(appCacheDirectory, "*.mfst", System.IO.SearchOption.TopDirectoryOnly);
 		if (files.Length < 1)
 		{
 			Logger.Warning("Application cache files not found");
 			return null;
 		}
 		DetectionResult detectionResult = new DetectionResult();
-		string[] array = files;
-		foreach (string text2 in array)
+		foreach (string manifestFile in files)
 		{
 			try
 			{
-				string path = System.IO.File.ReadAllText(System.IO.Path.Combine(text, text2));
-				List<string> list = path.Split("&".ToCharArray()).ToList();
-				string text3 = list.Find((string e) => e.ToLower().Contains(InstallLocationPattern.ToLower()) && e.ToLower().Length > InstallLocationPattern.Length);
-				if (string.IsNullOrWhiteSpace(text3))
+				string manifestContent = System.IO.File.ReadAllText(System.IO.Path.Combine(appCacheDirectory, manifestFile));
+				List<string> manifestFields = manifestContent.Split("&".ToCharArray()).ToList();
+				string installLocation = manifestFields.Find((string e) => e.ToLower().Contains(InstallLocationPattern.ToLower()) && e.ToLower().Length > InstallLocationPattern.Length);
+				if (string.IsNullOrWhiteSpace(installLocation))
 				{
-					Logger.Verbose("Install Location not found in file " + text2);
+					Logger.Verbose("Install Location not found in file " + manifestFile);
 					continue;
 				}
-				text3 = Regex.Replace(text3, Regex.Escape(InstallLocationPattern), "", RegexOptions.IgnoreCase).Trim();
-				string path2 = Uri.UnescapeDataString(text3);
-				string text4 = System.IO.Path.Combine(path2, eAAppDetectorArgs.ExePath);
-				Logger.Info("Checking executable (" + text4 + ")");
-				if (System.IO.File.Exists(text4))
+				installLocation = Regex.Replace(installLocation, Regex.Escape(InstallLocationPattern), "", RegexOptions.IgnoreCase).Trim();
+				string installDirectory = Uri.UnescapeDataString(installLocation);
+				string executablePath = System.IO.Path.Combine(installDirectory, eAAppDetectorArgs.ExePath);
+				Logger.Info("Checking executable (" + executablePath + ")");
+				if (System.IO.File.Exists(executablePath))
 				{
-					detectionResult.ExecutableLocations.Add(text4);
-					Logger.Info("Executable found and added (" + text4 + ")");
+					detectionResult.ExecutableLocations.Add(executablePath);
+					Logger.Info("Executable found and added (" + executablePath + ")");
 				}
 				else
 				{
-					Logger.Warning("Executable not found (" + text4 + ")");
+					Logger.Warning("Executable not found (" + executablePath + ")");
 				}
 			}
 			catch (Exception ex)

@@ -15,15 +15,15 @@ internal class EpicGamesDetector : BaseDetector
 
 	public EpicGamesDetector()
 	{
-		string text = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + System.IO.Path.DirectorySeparatorChar + "Epic" + System.IO.Path.DirectorySeparatorChar + "UnrealEngineLauncher";
-		Logger.Verbose("Validating Epic Games Launcher cache directory (" + text + ")");
-		if (!Directory.Exists(text))
+		string launcherCacheDirectory = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + System.IO.Path.DirectorySeparatorChar + "Epic" + System.IO.Path.DirectorySeparatorChar + "UnrealEngineLauncher";
+		Logger.Verbose("Validating Epic Games Launcher cache directory (" + launcherCacheDirectory + ")");
+		if (!Directory.Exists(launcherCacheDirectory))
 		{
-			Logger.Warning("Epic Games Launcher cache directory doesn't exist (" + text + ")");
+			Logger.Warning("Epic Games Launcher cache directory doesn't exist (" + launcherCacheDirectory + ")");
 			DetectorVendorAvailable = false;
 			return;
 		}
-		_gameEpicCacheFile = text + System.IO.Path.DirectorySeparatorChar + "LauncherInstalled.dat";
+		_gameEpicCacheFile = launcherCacheDirectory + System.IO.Path.DirectorySeparatorChar + "LauncherInstalled.dat";
 		Logger.Verbose("Looking for Epic Games cache file (" + _gameEpicCacheFile + ")");
 		if (!File.Exists(_gameEpicCacheFile))
 		{
@@ -69,15 +69,15 @@ internal class EpicGamesDetector : BaseDetector
 					continue;
 				}
 				Logger.Verbose(installation.AppName + " install directory found in " + installation.InstallLocation);
-				string text = System.IO.Path.Combine(installation.InstallLocation, epicGamesDetectorArgs.ExePath);
-				Logger.Verbose("Checking executable (" + text + ")");
-				if (File.Exists(text) && !detectionResult.ExecutableLocations.Contains(text))
+				string executablePath = System.IO.Path.Combine(installation.InstallLocation, epicGamesDetectorArgs.ExePath);
+				Logger.Verbose("Checking executable (" + executablePath + ")");
+				if (File.Exists(executablePath) && !detectionResult.ExecutableLocations.Contains(executablePath))
 				{
-					detectionResult.ExecutableLocations.Add(System.IO.Path.GetFullPath(text));
-					Logger.Info("Executable found and added (" + text + ")");
+					detectionResult.ExecutableLocations.Add(System.IO.Path.GetFullPath(executablePath));
+					Logger.Info("Executable found and added (" + executablePath + ")");
 					break;
 				}
-				Logger.Warning("Executable not found (" + text + ")");
+				Logger.Warning("Executable not found (" + executablePath + ")");
 			}
 		}
 		catch (Exception ex)
@@ -127,15 +127,15 @@ internal class EpicGamesDetector : BaseDetector
 			Logger.Verbose("Epic Games Launcher not found in registry");
 			return null;
 		}
-		string text = System.IO.Path.Combine(epicValueFromRegistry, "Launcher", "Engine", "Binaries", "Win64");
-		if (CheckForEpicExecutable(text))
+		string launcherBinariesPath = System.IO.Path.Combine(epicValueFromRegistry, "Launcher", "Engine", "Binaries", "Win64");
+		if (CheckForEpicExecutable(launcherBinariesPath))
 		{
-			return text;
+			return launcherBinariesPath;
 		}
-		text = System.IO.Path.Combine(epicValueFromRegistry, "Launcher", "Engine", "Binaries", "Win32");
-		if (CheckForEpicExecutable(text))
+		launcherBinariesPath = System.IO.Path.Combine(epicValueFromRegistry, "Launcher", "Engine", "Binaries", "Win32");
+		if (CheckForEpicExecutable(launcherBinariesPath))
 		{
-			return text;
+			return launcherBinariesPath;
 		}
 		Logger.Verbose("Epic Games Launcher not found in registry");
 		return null;
@@ -153,11 +153,10 @@ internal class EpicGamesDetector : BaseDetector
 
 	private static string? GetEpicValueFromRegistry(string key)
 	{
-		string[] array = new string[2] { "SOFTWARE\\WOW6432Node\\EpicGames\\Unreal Engine", "SOFTWARE\\EpicGames\\Unreal Engine" };
+		string[] registryKeyNames = new string[2] { "SOFTWARE\\WOW6432Node\\EpicGames\\Unreal Engine", "SOFTWARE\\EpicGames\\Unreal Engine" };
 		try
 		{
-			string[] array2 = array;
-			foreach (string name in array2)
+			foreach (string name in registryKeyNames)
 			{
 				using RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(name);
 				object value = registryKey?.GetValue(key);

@@ -29,17 +29,17 @@ internal class GogDetector : BaseDetector
 			return null;
 		}
 		Logger.Verbose("Game with ProductID " + gogDetectorArgs.ProductId + " found, getting exe path");
-		string text = registryKey.GetValue("exe")?.ToString();
+		string executablePath = registryKey.GetValue("exe")?.ToString();
 		DetectionResult detectionResult = new DetectionResult();
-		Logger.Info("Checking executable (" + text + ")");
-		if (text != null && File.Exists(text))
+		Logger.Info("Checking executable (" + executablePath + ")");
+		if (executablePath != null && File.Exists(executablePath))
 		{
-			detectionResult.ExecutableLocations.Add(text);
-			Logger.Info("Executable found and added (" + text + ")");
+			detectionResult.ExecutableLocations.Add(executablePath);
+			Logger.Info("Executable found and added (" + executablePath + ")");
 			detectionResult.IconBitmap = GetIcon(detectionResult.ExecutableLocations);
 			return detectionResult;
 		}
-		Logger.Warning("Executable not found (" + text + ")");
+		Logger.Warning("Executable not found (" + executablePath + ")");
 		return null;
 	}
 
