@@ -176,17 +176,17 @@ namespace ObviRix
                         task.LogAtlMessage(Intel.SUR.Common.SvcLogger.LogLevel.error, Intel.SUR.Common.SvcLogger.AtlErrorCodes.DataFileError, "ObviRix: Empty db", "ObviRixTask");
                         return;
                     }
-                    DateTime datetimeOpenedUtc;
                     DateTime datetimeClosedUtc;
-                    retval = dQE.GetdbOpenCloseTimeUTC(out datetimeOpenedUtc, out datetimeClosedUtc);
+                    DateTime datetimeOpenedUtc;
+                    retval = dQE.GetdbOpenCloseTimeUTC(out datetimeClosedUtc, out datetimeOpenedUtc);
                     if (retval == false)
                     {
                         task.LogAtlMessage(Intel.SUR.Common.SvcLogger.LogLevel.error, Intel.SUR.Common.SvcLogger.AtlErrorCodes.DataFileError, "SOLLETIX: Failed to retrieve db open/close time", "ObviRixTask");
                         return;
                     }
 
-                    DateTime datetimeOpen = datetimeOpenedUtc.ToLocalTime();
                     DateTime datetimeClose = datetimeClosedUtc.ToLocalTime();
+                    DateTime datetimeOpen = datetimeOpenedUtc.ToLocalTime();
                     GetConfigValues(options);
                     int maxEventFiveCount = 0;
                     int maxEventFourCount = 0;
@@ -196,7 +196,7 @@ namespace ObviRix
                     Guid solletixProviderId = new Guid(SolletixGuid);
                     int[] solletixFilterEventIdList = new int[] { 1, 2, 4, 5 };
                     string strLogQuerySql = null;
-                    retval = eTWHelper.CreateEventQuery(solletixProviderId, solletixFilterEventIdList, datetimeClose.ToUniversalTime().ToString("o"), datetimeOpen.ToUniversalTime().ToString("o"), out strLogQuerySql);
+                    retval = eTWHelper.CreateEventQuery(solletixProviderId, solletixFilterEventIdList, datetimeOpen.ToUniversalTime().ToString("o"), datetimeClose.ToUniversalTime().ToString("o"), out strLogQuerySql);
 
                     if (retval == false)
                     {
@@ -211,7 +211,7 @@ namespace ObviRix
                     bool event5MaxViolation = false;
                     bool event4MaxViolation = false;
                     short event_loss = 0;
-                    DateTime startTime = datetimeClose;
+                    DateTime startTime = datetimeOpen;
                     string solletixFileName = "";
                     DirectoryInfo _directoryInfo = new DirectoryInfo(options.CollectorDataLocation);
                     foreach (FileInfo _file in _directoryInfo.GetFiles("SOLLETIXSession*.etl"))

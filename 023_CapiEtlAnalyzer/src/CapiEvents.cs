@@ -299,16 +299,16 @@ namespace CapiEtlAnalyzer
                     task.LogAtlMessage(SvcLogger.LogLevel.Error, SvcLogger.AtlErrorCodes.ATL_ERROR_DEPEND_FAILURE, "CapiEtlAnalyzer: Empty db", CapiEtlAnalyzerTask.ID);
                     return;
                 }
-                DateTime etlStartTs;
                 DateTime etlEndTs;
-                bool status = results.GetdbOpenCloseTimeUTC(out etlStartTs, out etlEndTs); // start/end utc timestamps of etl events
+                DateTime etlStartTs;
+                bool status = results.GetdbOpenCloseTimeUTC(out etlEndTs, out etlStartTs); // end/start utc timestamps of etl events
                 if (!status)
                 {
                     task.LogAtlMessage(SvcLogger.LogLevel.Error, SvcLogger.AtlErrorCodes.ATL_ERROR_DEPEND_FAILURE, "CAPI: Failed to retrieve db open/close time", CapiEtlAnalyzerTask.ID);
                     return;
                 }
-                DateTime dataEndTs = etlStartTs.ToLocalTime();
-                DateTime tsAnalysisStarted = etlEndTs.ToLocalTime();
+                DateTime dataEndTs = etlEndTs.ToLocalTime();
+                DateTime tsAnalysisStarted = etlStartTs.ToLocalTime();
 
                 GetConfigValues(options);
                 // Query event logs
