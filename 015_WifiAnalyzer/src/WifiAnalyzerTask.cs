@@ -568,7 +568,8 @@ namespace WifiAnalyzer
                     // The columns are untyped, so SQLite stores whatever the insert supplies.
                     string qry_create_table_wifi_error_summary = @"create table wifi_error_summary(session_id,dt, error_string, ap_id, cnt_errors)";
 
-                    // Reads directly from the attached IDC database. substr(value,10,8) takes
+                    // Reads directly from the attached IDC database. Each error is joined to the
+                    // BSSID last sampled at or before it in its session. substr(value,10,8) takes
                     // characters 10–17 of the BSSID, so aa:bb:cc:dd:ee:ff yields dd:ee:ff. Counts
                     // are grouped per day, error text and that suffix. The dt value is the one
                     // SQLite picks from the group.
@@ -578,6 +579,7 @@ namespace WifiAnalyzer
                         and a.SESSION_ID = d.SESSION_ID inner join IDC_DATABASE.counters_STRING_TIME_DATA c on b.ID_INPUT = c.ID_INPUT and c.SESSION_ID = b.SESSION_ID 
                         inner join IDC_DATABASE.counters_STRING_TIME_DATA e on d.ID_INPUT = e.ID_INPUT and e.SESSION_ID = d.SESSION_ID 
                         where a.name = 'WIFI' and b.input_description ='NET:WIFI:INTERFACE:ERROR::' and d.input_description = 'NET:WIFI:AP:CONNECTED\BSSID::' 
+                        and e.measurement_time = (select max(f.measurement_time) from IDC_DATABASE.counters_STRING_TIME_DATA f where f.ID_INPUT = d.ID_INPUT and f.SESSION_ID = d.SESSION_ID and f.measurement_time <= c.measurement_time)
                         group by date(c.measurement_time), c.value, substr(e.value,10,8) order by c.measurement_time";
 
                     QueryEngine.RunQuery(qry_create_table_wifi_error_summary, null);

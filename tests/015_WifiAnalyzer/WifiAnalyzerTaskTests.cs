@@ -51,6 +51,27 @@ namespace WifiAnalyzer.Tests
         }
 
         [Fact]
+        public void Execute_CountsEachErrorOnceAgainstTheAccessPointConnectedAtItsTime()
+        {
+            using (var folder = new TempFolder())
+            {
+                using (var builder = new CollectorDbBuilder(folder.File("idc.db")))
+                {
+                    builder.AddSession(1, OpenUtc, OpenUtc.AddHours(2))
+                        .AddWifiAccessPoint(1, OpenLocal.AddMinutes(10), "aa:bb:cc:dd:ee:ff", 1, 866000, 4, 7, 80)
+                        .AddWifiError(1, OpenLocal.AddMinutes(20), "AUTH_TIMEOUT")
+                        .AddWifiAccessPoint(1, OpenLocal.AddMinutes(30), "11:22:33:44:55:66", 1, 866000, 4, 7, 80)
+                        .AddWifiError(1, OpenLocal.AddMinutes(35), "AUTH_TIMEOUT");
+                }
+
+                TaskRunner.Execute(new WifiAnalyzerTask(null), TaskRunner.Options(folder.File("idc.db"), folder.Path, Guid));
+
+                Assert.Equal(new[] { "AUTH_TIMEOUT|dd:ee:ff|1", "AUTH_TIMEOUT|44:55:66|1" },
+                    TaskRunner.ReadReport(folder.Path, "V8WIFIERROR").Select(line => string.Join("|", line.Skip(6))));
+            }
+        }
+
+        [Fact]
         public void Execute_AnUnknownStateValueSuppressesStateAndAccessPointReports()
         {
             using (var folder = new TempFolder())
