@@ -239,6 +239,9 @@ namespace TextExtractorAnalyzerTask
             if (File.Exists(tempOutputFile))
             {
                 options.Logger.Log(SvcLogger.LogLevel.Info, "File already exists. Overwriting " );
+                // The lines already written under this name keep their place ahead of the new ones.
+                string[] existingLines = File.ReadAllLines(tempOutputFile);
+                fileContents = string.Join(Environment.NewLine, existingLines, 1, existingLines.Length - 1) + Environment.NewLine + fileContents;
                 try
                 {
                     CommonHelper.SafeDeleteFile(tempOutputFile, options.Logger);

@@ -66,6 +66,25 @@ namespace TextExtractorAnalyzerTask.Tests
         }
 
         [Fact]
+        public void Partial_TwoFilesWithOneIdentifier_KeepTheLinesOfBoth()
+        {
+            using (var folder = new TempFolder())
+            {
+                Sources(folder, "a.log", "ERROR a1\nINFO a2\n");
+                string source = Sources(folder, "b.log", "ERROR b1\n");
+
+                string data = Run(folder, new singleFileExtractorConfig
+                {
+                    searchPath = source, fileName = "*.log", outputType = "partial", fileIdentifier = "app_errors",
+                    outputFiltering = new[] { "ERROR" }
+                });
+
+                string[] lines = Directory.GetFiles(data, "APP_ERRORS_*.V8").SelectMany(File.ReadAllLines).Where(l => l != Header).OrderBy(l => l).ToArray();
+                Assert.Equal(new[] { "ERROR a1", "ERROR b1" }, lines);
+            }
+        }
+
+        [Fact]
         public void WholeFile_CopiesTheFileAndDeletesTheSourceWhenAsked()
         {
             using (var folder = new TempFolder())
